@@ -60,10 +60,11 @@ namespace Ajax.Library.Service.Concrete
 
             var respuesta = await response.Content.ReadAsStringAsync();
 
-            // Only 202 Accepted counts as success, and its parsed body becomes the whole result.
+            // Only 202 Accepted counts as success; its parsed body becomes the result, with the status.
             if (response.StatusCode == HttpStatusCode.Accepted)
             {
                 result = JsonConvert.DeserializeObject<GroupArmingCommandResponseDTO>(respuesta);
+                result.StatusCode = (int)response.StatusCode;
             }
             else
             {
