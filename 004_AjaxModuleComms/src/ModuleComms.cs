@@ -1,8 +1,5 @@
 using System;
 using Crestron.SimplSharp; // For Base Class
-using Crestron.SimplSharpPro; // For UI Driver
-using Crestron.SimplSharpPro.Diagnostics;
-using Crestron.SimplSharpPro.DeviceSupport;
 
 namespace AjaxModuleComms
 {
