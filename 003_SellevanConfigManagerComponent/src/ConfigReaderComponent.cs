@@ -203,7 +203,7 @@ namespace Sellevan.ConfigManager.Component
                     configInfo.JsonFilesInfo.Add(fileInfo);
                 }
                 configInfo.NumberOfFiles = configInfo.JsonFilesInfo.Count;
-                configInfo.LatestUpdate = configInfo.JsonFilesInfo.Max(f => f.LastUpdated);
+                configInfo.LatestUpdate = configInfo.JsonFilesInfo.Select(f => f.LastUpdated).DefaultIfEmpty().Max();
                 configInfo.TotalSizeBytes = configInfo.JsonFilesInfo.Sum(f => f.FileSizeBytes);
 
                 response.SetStatusCode(200);
