@@ -16,7 +16,6 @@ using Ajax.Library.DTO.Base;
 using Ajax.Library.Service.Abstract;
 using Ajax.Library.Service.Concrete;
 using Ajax.Utility;
-using Crestron.RAD.Common;
 using Crestron.RAD.Common.BasicDriver;
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Events;
@@ -29,14 +28,12 @@ using AjaxSecurity.Auth;
 using AjaxSecurity.Cws;
 using AjaxSecurity.Diagnostics;
 using AjaxSecurity.InstallReport;
-using Sellevan.Core.Data;
 using Sellevan.Core.Data.Sqlite.Mono;
 using Sellevan.Core.Utils;
 using Sellevan.Cws.Interfaces;
 using Sellevan.Crestron.Cws;
 using Sellevan.FileSystem.Crestron.Core;
 using Sellevan.Licencing.Common.Models;
-using Sellevan.LicenceMicroService;
 using Sellevan.LicencingServer.Client;
 using Sellevan.Logging.Abstractions;
 using Newtonsoft.Json;
@@ -776,7 +773,7 @@ namespace AjaxSecurity
         private readonly ISecuritySystem _securitySystem;
         private bool _disposed;
 
-        private Dictionary <StandardCommandsEnum, string> CommandsDictionary { get; }
+        private Dictionary <StandardCommandsEnum, string> CommandsDictionary { get; } = new Dictionary<StandardCommandsEnum, string>();
 
         private async Task<bool> SendAJAXHubCommand(AjaxArmCommand command)
         {
@@ -1457,7 +1454,7 @@ namespace AjaxSecurity
         private HardwareAjaxAuthClient _authClient;
         private AuthApi _authApi;
         private Timer _authRefreshTimer;
-        private const string AjaxApiUrl = "https://api.ajax.systems/api/";
+        private static readonly string AjaxApiUrl = Environment.GetEnvironmentVariable("AJAX_API_URL") ?? "https://api.ajax.systems/api/";
 
         private bool _driverInitialised;
         private static CwsController _sharedController;
@@ -2337,6 +2334,7 @@ namespace AjaxSecurity
             SecuritySystemOperationalResult result;
             switch (command.CommandType)
             {
+                case SecuritySystemCommandType.ArmAway:
                 case SecuritySystemCommandType.Arm:
                    
                    SendAJAXGroupCommand(AjaxArmCommand.Arm, areaIndexes).GetAwaiter().GetResult();
@@ -2358,6 +2356,8 @@ namespace AjaxSecurity
                         Result = SecuritySystemOperationalResultCode.Successful
                     };
                     break;
+                case SecuritySystemCommandType.ArmNight:
+                case SecuritySystemCommandType.ArmNightInstant:
                 case SecuritySystemCommandType.PartialArm:
                     SendAJAXHubCommand(AjaxArmCommand.NightModeOn).GetAwaiter().GetResult();
                     result = new SecuritySystemOperationalResult(1)
@@ -2465,6 +2465,8 @@ namespace AjaxSecurity
             // create new security system area
           AjaxSystemArea newArea = new AjaxSystemArea(group.groupName, _areas.Count, int.Parse(group.id), States.AsReadOnly(), AlarmTypes.AsReadOnly(), Commands.AsReadOnly(),this, _log,_devicePin,_armingpin);
             newArea.ZoneListChangedEvent += OnAreaZonesChanged;
+            newArea.SecuritysystemAreaStateChangedEvent += OnSecuritysystemAreaStateChangedEvent;
+            newArea.SecuritysystemAlarmStateChangedEvent += OnSecuritysystemAlarmStateChangedEvent;
             _areas.Add(newArea);
             var handler = AreaListChanged;
             if (handler != null){

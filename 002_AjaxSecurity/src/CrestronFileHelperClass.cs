@@ -32,7 +32,7 @@ namespace AjaxSecurity
                 LicenceFolder = Path.Combine(Directory.GetApplicationRootDirectory(), "user/Data/ThirdParty/SELLEVAN/Licenses");
                 BaseSellevanPath = Path.Combine(Directory.GetApplicationRootDirectory(), "user/Data/ThirdParty/SELLEVAN");
                 BaseSellevanConfigPath = Path.Combine(Directory.GetApplicationRootDirectory(), "user/Data/ThirdParty/SELLEVAN/Config");
-                BaseLogPathTemplate = Path.Combine(Directory.GetApplicationRootDirectory(), "user/Data/ThirdParty/SELLEVAN/{{0}}/Logs");
+                BaseLogPathTemplate = Path.Combine(Directory.GetApplicationRootDirectory(), "user/Data/ThirdParty/SELLEVAN/{0}/Logs");
 
                 //Note: This is the base path for the Server
                 BaseWebPath = Path.Combine(Directory.GetApplicationRootDirectory(), "html/");
@@ -66,7 +66,7 @@ namespace AjaxSecurity
                 (Where the program is stored) Can cause the universal program to be deleted*/
 
                 BaseSellevanPath = Path.Combine(Directory.GetApplicationRootDirectory(), "/user/" + InitialParametersClass.RoomId + "/Data/ThirdParty/SELLEVAN/" + InitialParametersClass.RoomId);
-                BaseSellevanConfigPath = Path.Combine(Directory.GetApplicationRootDirectory(), "/user/Data/ThirdParty/SELLEVAN/{{0}}/Configs");
+                BaseSellevanConfigPath = Path.Combine(Directory.GetApplicationRootDirectory(), "/user/Data/ThirdParty/SELLEVAN/{0}/Configs");
                 BaseWebPath = Path.Combine(Directory.GetApplicationRootDirectory(), "/html/lcddrivers/");
                 BaseWebRoute = Path.Combine(Directory.GetApplicationRootDirectory(), "/lcddrivers/");
                 BaseAssetPath = Path.Combine(Directory.GetApplicationRootDirectory(), "/html/VirtualControl/config/settings/sellevan");
