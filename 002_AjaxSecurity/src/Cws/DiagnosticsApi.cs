@@ -31,7 +31,7 @@ namespace AjaxSecurity.Cws
         /// Any exception from registration is logged and swallowed, so one failing route never
         /// stops the later ones from registering.
         /// </summary>
-        private static void SafeRegister(CwsController controller, string url, Action<IHttpCwsRequest, IHttpCwsResponse> handler)
+        internal static void SafeRegister(CwsController controller, string url, Action<IHttpCwsRequest, IHttpCwsResponse> handler)
         {
             try
             {
@@ -67,7 +67,7 @@ namespace AjaxSecurity.Cws
         /// Turns any exception from the body into a 500 with an error envelope, so a handler
         /// failure still sends a JSON reply.
         /// </summary>
-        private static void Guard(IHttpCwsResponse response, Action body)
+        internal static void Guard(IHttpCwsResponse response, Action body)
         {
             try
             {
@@ -81,12 +81,12 @@ namespace AjaxSecurity.Cws
             }
         }
 
-        private static void RespondSuccess(IHttpCwsResponse response, object data)
+        internal static void RespondSuccess(IHttpCwsResponse response, object data)
         {
             Respond(response, 200, "success", data);
         }
 
-        private static void Respond(IHttpCwsResponse response, int statusCode, string status, object data)
+        internal static void Respond(IHttpCwsResponse response, int statusCode, string status, object data)
         {
             response.SetStatusCode(statusCode);
             response.SetContentType("application/json");
