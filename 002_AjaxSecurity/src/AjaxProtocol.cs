@@ -1189,6 +1189,12 @@ namespace AjaxSecurity
                 CreateInstallReport(_driver.IReport);
                 if (CrestronEnvironment.RuntimeEnvironment == eRuntimeEnvironment.SIMPL)
                 {
+                    // Each rebuild of the security system comes here again: detach first so every handler is attached once.
+                    ModuleComms.zonePollEvent -= ModuleCommsOnzonePollEvent;
+                    ModuleComms.zoneBypassEvent -= ModuleCommsOnzoneBypassEvent;
+                    ModuleComms.zoneUnBypassEvent -= ModuleCommsOnzoneUnBypassEvent;
+                    ModuleComms.areaPollEvent -= ModuleCommsOnareaPollEvent;
+                    ModuleComms.systemNightMode -= ModuleCommsOnsystemNightMode;
                     ModuleComms.zonePollEvent += ModuleCommsOnzonePollEvent;
                     ModuleComms.zoneBypassEvent += ModuleCommsOnzoneBypassEvent;
                     ModuleComms.zoneUnBypassEvent += ModuleCommsOnzoneUnBypassEvent;
@@ -2332,48 +2338,49 @@ namespace AjaxSecurity
             }
 
             SecuritySystemOperationalResult result;
+            bool sent; // whether the cloud took the command
             switch (command.CommandType)
             {
                 case SecuritySystemCommandType.ArmAway:
                 case SecuritySystemCommandType.Arm:
                    
-                   SendAJAXGroupCommand(AjaxArmCommand.Arm, areaIndexes).GetAwaiter().GetResult();
+                   sent = SendAJAXGroupCommand(AjaxArmCommand.Arm, areaIndexes).GetAwaiter().GetResult();
                     result = new SecuritySystemOperationalResult(1)
                     {
                         CommandType = command.CommandType,
                         TargetComponentId = areaIndexes,
-                        Result = SecuritySystemOperationalResultCode.Successful
+                        Result = sent ? SecuritySystemOperationalResultCode.Successful : SecuritySystemOperationalResultCode.CommandFailed
                     };
 
                     break;
                 case SecuritySystemCommandType.Disarm:
-                    SendAJAXGroupCommand(AjaxArmCommand.Disarm,areaIndexes).GetAwaiter().GetResult();
-                    SendAJAXHubCommand(AjaxArmCommand.NightModeOff).GetAwaiter().GetResult();
+                    sent = SendAJAXGroupCommand(AjaxArmCommand.Disarm,areaIndexes).GetAwaiter().GetResult();
+                    sent &= SendAJAXHubCommand(AjaxArmCommand.NightModeOff).GetAwaiter().GetResult();
                     result = new SecuritySystemOperationalResult(1)
                     {
                         CommandType = command.CommandType,
                         TargetComponentId = areaIndexes,
-                        Result = SecuritySystemOperationalResultCode.Successful
+                        Result = sent ? SecuritySystemOperationalResultCode.Successful : SecuritySystemOperationalResultCode.CommandFailed
                     };
                     break;
                 case SecuritySystemCommandType.ArmNight:
                 case SecuritySystemCommandType.ArmNightInstant:
                 case SecuritySystemCommandType.PartialArm:
-                    SendAJAXHubCommand(AjaxArmCommand.NightModeOn).GetAwaiter().GetResult();
+                    sent = SendAJAXHubCommand(AjaxArmCommand.NightModeOn).GetAwaiter().GetResult();
                     result = new SecuritySystemOperationalResult(1)
                     {
                         CommandType = command.CommandType,
                         TargetComponentId = areaIndexes,
-                        Result = SecuritySystemOperationalResultCode.Successful
+                        Result = sent ? SecuritySystemOperationalResultCode.Successful : SecuritySystemOperationalResultCode.CommandFailed
                     };
                     break;
                 case SecuritySystemCommandType.TroubleAcknowledge:
-                    SendAJAXHubCommand(AjaxArmCommand.NightModeOff).GetAwaiter().GetResult();
+                    sent = SendAJAXHubCommand(AjaxArmCommand.NightModeOff).GetAwaiter().GetResult();
                     result = new SecuritySystemOperationalResult(1)
                     {
                         CommandType = command.CommandType,
                         TargetComponentId = areaIndexes,
-                        Result = SecuritySystemOperationalResultCode.Successful
+                        Result = sent ? SecuritySystemOperationalResultCode.Successful : SecuritySystemOperationalResultCode.CommandFailed
                     };
                     break;
                 default:
@@ -2527,6 +2534,13 @@ namespace AjaxSecurity
                         "Security system protocol : Create SecuritySystemArea : Removed All Zones ");
             }
 
+            // The events above only tell the host; the lists are emptied too, so a rebuild does not add to them.
+            foreach (var area in _areas)
+            {
+                (area as AjaxSystemArea)?.Dispose();
+            }
+            _areas.Clear();
+            _zones.Clear();
         }
 
         private void OnAreaZonesChanged(object sender, ListChangedEventArgs<ISecuritySystemZone> e)

@@ -104,18 +104,20 @@ namespace AjaxCloud
                 return new Reply(200, JObject.FromObject(session));
             }
 
+            // The refresh token is the credential here: no session token is needed, as after a restart.
+            if (method == "POST" && path == "refresh")
+            {
+                var refreshed = _sessions.FirstOrDefault(x => x.userId == (string)body?["userId"] && x.refreshToken == (string)body?["refreshToken"]);
+                if (refreshed == null)
+                    return Fail(401, "refresh", "refreshToken", "REFRESH_TOKEN_INVALID", "Wrong user id or refresh token.");
+                refreshed.NewTokens();
+                return new Reply(200, JObject.FromObject(refreshed));
+            }
+
             var current = _sessions.FirstOrDefault(x => x.sessionToken != null && x.sessionToken == request.Headers["x-session-token"]);
             if (current == null)
                 return Fail(401, "session", "x-session-token", "SESSION_INVALID", "A valid x-session-token header is required.");
             var me = users.First(u => (string)u["id"] == current.userId);
-
-            if (method == "POST" && path == "refresh")
-            {
-                if ((string)body?["userId"] != current.userId || (string)body?["refreshToken"] != current.refreshToken)
-                    return Fail(401, "refresh", "refreshToken", "REFRESH_TOKEN_INVALID", "Wrong user id or refresh token.");
-                current.NewTokens();
-                return new Reply(200, JObject.FromObject(current));
-            }
 
             // User search by login and, when given, phone: user?login=&phone= and pro?login=&phone=.
             if (method == "GET" && (path == "user" || path == "pro"))

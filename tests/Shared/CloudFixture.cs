@@ -14,7 +14,8 @@ namespace Tests
     /// <summary>
     /// One cloud stand-in for the whole run, on a free port with a copy of the sample state:
     /// Ajax.Library's static HttpClient keeps the first base address it is given. AJAX_API_URL
-    /// points at it before any test of the "Cloud" collection runs.
+    /// points at it before any test of the "Cloud" collection runs, and CRESTRON_ROOT and CWS_PORT
+    /// are set for the driver's tests.
     /// </summary>
     public class CloudFixture : IDisposable
     {
@@ -31,17 +32,28 @@ namespace Tests
         {
             Directory.CreateDirectory(_folder);
             StateFile = Path.Combine(_folder, "state.json");
+            Server = new AjaxCloudServer(FreePort(), StateFile).Start();
+            Environment.SetEnvironmentVariable("AJAX_API_URL", Server.BaseUrl);
+            // Read once per process by the driver's file paths and the CWS stand-in.
+            Root = Path.Combine(_folder, "root");
+            Environment.SetEnvironmentVariable("CRESTRON_ROOT", Root);
+            Environment.SetEnvironmentVariable("CWS_PORT", FreePort().ToString());
+        }
+
+        public static int FreePort()
+        {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            Server = new AjaxCloudServer(port, StateFile).Start();
-            Environment.SetEnvironmentVariable("AJAX_API_URL", Server.BaseUrl);
+            return port;
         }
 
         public AjaxCloudServer Server { get; }
         public string BaseUrl => Server.BaseUrl;
         public string StateFile { get; }
+        /// <summary>The Crestron stand-in's application root (CRESTRON_ROOT).</summary>
+        public string Root { get; }
 
         /// <summary>Puts the sample state back, undoing what earlier commands changed.</summary>
         public void ResetState()

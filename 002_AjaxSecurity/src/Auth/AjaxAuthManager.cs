@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace AjaxSecurity.Auth
@@ -19,6 +20,7 @@ namespace AjaxSecurity.Auth
         /// this lock.
         /// </summary>
         private readonly object _gate = new object();
+        private readonly SemaphoreSlim _refreshGate = new SemaphoreSlim(1, 1);
 
         public AjaxAuthManager(IAjaxAuthClient client, AjaxAuthStore store, Action<string> log = null)
         {
@@ -81,6 +83,21 @@ namespace AjaxSecurity.Auth
         /// Returns false when no session could be established — callers must skip the cloud call.
         /// </summary>
         public async Task<bool> EnsureSessionAsync()
+        {
+            // One refresh at a time: the restore at start and the first build both come here, and the
+            // second must find the first one's session rather than spend the rotated refresh token again.
+            await _refreshGate.WaitAsync();
+            try
+            {
+                return await RefreshIfNeededAsync();
+            }
+            finally
+            {
+                _refreshGate.Release();
+            }
+        }
+
+        private async Task<bool> RefreshIfNeededAsync()
         {
             // Fast path: while the in-memory token is alive there is no store read and no network
             // call.
