@@ -39,8 +39,8 @@ namespace Tests.AjaxDriver
             {
                 client.Connect(IPAddress.Loopback, SiaPort);
             }
-            string report = Directory.GetFiles(string.Format(CrestronFileHelperClass.BaseLogPathTemplate, driver.ProductId), "InstallationReport_*.html").Single();
-            Assert.Contains("Licensing", File.ReadAllText(report));
+            string logs = string.Format(CrestronFileHelperClass.BaseLogPathTemplate, driver.ProductId), report = null;
+            WaitFor(() => Directory.Exists(logs) && (report = Directory.GetFiles(logs, "InstallationReport_*.html").SingleOrDefault()) != null && File.ReadAllText(report).Contains("Licensing"));
             var licence = (ChecklistStep)driver.IReport.Steps.First(s => s.Title == "Licensing");
             Assert.False(licence.Successful);
             Assert.Contains(licence.Items, i => i.Description.Contains("Refused"));
