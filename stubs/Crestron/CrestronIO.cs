@@ -6,29 +6,19 @@ namespace Crestron.SimplSharp.CrestronIO
 {
     public enum FileMode
     {
-        CreateNew = 1,
-        Create = 2,
-        Open = 3,
-        OpenOrCreate = 4,
-        Truncate = 5,
-        Append = 6
+        Open = 3
     }
 
     [Flags]
     public enum FileAccess
     {
-        Read = 1,
-        Write = 2,
         ReadWrite = 3
     }
 
     [Flags]
     public enum FileShare
     {
-        None = 0,
-        Read = 1,
-        Write = 2,
-        ReadWrite = 3
+        None = 0
     }
 
     public class IOException : Exception
