@@ -69,7 +69,7 @@ namespace AjaxSecurity
         {
             if (password != _armingPin)
             {
-                _log?.Event(LogEventLevel.Warning, $"Area {Name}: wrong pin for command {commandIndex}");
+                _log.Event(LogEventLevel.Warning, $"Area {Name}: wrong pin for command {commandIndex}");
                 return new SecuritySystemOperationalResult(1)
                 {
                     CommandType = SecuritySystemCommandType.Unknown,

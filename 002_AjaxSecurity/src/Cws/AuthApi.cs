@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Sellevan.Cws.Interfaces;
 using Sellevan.Crestron.Cws;
