@@ -20,7 +20,7 @@ namespace AjaxCloud
         private readonly string _stateFile;
         private readonly object _gate = new object();
         private readonly List<Session> _sessions = new List<Session>();
-        /// <summary>Status of each arming or panic command, keyed by hub id and token.</summary>
+        /// <summary>Status of each arming command, keyed by hub id and token.</summary>
         private readonly Dictionary<string, string> _commands = new Dictionary<string, string>();
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace AjaxCloud
                     Save(state);
                     return new Reply(202, new JObject { ["token"] = Token(s[3], armed) });
                 case "PUT commands/panic":
-                    return new Reply(200, new JObject { ["token"] = Token(s[3], "PANIC") });
+                    return new Reply(200, new JObject { ["token"] = Guid.NewGuid().ToString("N") });
                 case "POST devices":
                     if (string.IsNullOrEmpty((string)body?["deviceName"]) || string.IsNullOrEmpty((string)body?["deviceQrCode"]))
                         return Fail(400, "device", "deviceQrCode", "WRONG_FORMAT", "deviceName and deviceQrCode are required.");

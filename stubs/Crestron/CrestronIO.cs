@@ -88,29 +88,6 @@ namespace Crestron.SimplSharp.CrestronIO
         }
     }
 
-    public static class File
-    {
-        public static bool Exists(string path)
-        {
-            return System.IO.File.Exists(path);
-        }
-
-        public static string ReadAllText(string path)
-        {
-            return System.IO.File.ReadAllText(path);
-        }
-
-        public static void WriteAllText(string path, string contents)
-        {
-            System.IO.File.WriteAllText(path, contents);
-        }
-
-        public static void Delete(string path)
-        {
-            System.IO.File.Delete(path);
-        }
-    }
-
     public class DirectoryInfo
     {
         private readonly System.IO.DirectoryInfo _info;

@@ -72,7 +72,6 @@ namespace Crestron.SimplSharp
 
     public enum eDevicePlatform
     {
-        Appliance,
         Server
     }
 
@@ -271,11 +270,6 @@ namespace Crestron.SimplSharp
         {
             return value == null ? null : value._value;
         }
-
-        public override string ToString()
-        {
-            return _value;
-        }
     }
 }
 
@@ -283,21 +277,9 @@ namespace Crestron.SimplSharp.Reflection
 {
     public class CType
     {
-        private readonly Type _type;
-
-        public CType(Type type)
-        {
-            _type = type;
-        }
-
         public static implicit operator CType(Type type)
         {
-            return new CType(type);
-        }
-
-        public override string ToString()
-        {
-            return _type.FullName;
+            return new CType();
         }
     }
 }

@@ -2,7 +2,6 @@
 // Sellevan.Core.IO, Sellevan.Core.Utils, Sellevan.FileSystem): the web components that the driver
 // lists and installs. Their download server can't be had here, so nothing is downloaded: the
 // version checker and the loaders log what they found and leave the web folders as they are.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -53,22 +52,12 @@ namespace Sellevan.Core.IO
 {
     public interface IResourceLoader
     {
-        /// <summary>True when the assembly carries a resource whose name starts with the path.</summary>
-        bool Exists(string resourcePath);
     }
 
     public class ManifestResourceLoader : IResourceLoader
     {
-        private readonly Assembly _assembly;
-
         public ManifestResourceLoader(Assembly assembly)
         {
-            _assembly = assembly;
-        }
-
-        public bool Exists(string resourcePath)
-        {
-            return _assembly.GetManifestResourceNames().Any(name => name.StartsWith(resourcePath));
         }
     }
 
@@ -104,15 +93,15 @@ namespace BaseComponent
     public static class ComponentVersionChecker
     {
         /// <summary>
-        /// Logs whether the assembly bundles the component and whether it is installed in the
-        /// output folder; nothing is downloaded or unpacked.
+        /// Logs whether the component is installed in the output folder; nothing is downloaded or
+        /// unpacked.
         /// </summary>
         public static Task CheckAndUpdateVersionAsync(string resourceVersionPath, string outputPath, string assetsRootPath,
             string componentId, IResourceLoader resourceLoader, IComponentClient componentClient, IAsyncFileSystem fileSystem,
             ICompressedFileExtractor extractor, ILog log)
         {
-            log.Event(LogEventLevel.Notice, "Component {ComponentId}: bundled {Bundled}, installed in {OutputPath}: {Installed}; component server not available, nothing downloaded",
-                componentId, resourceLoader.Exists(resourceVersionPath), outputPath, File.Exists(Path.Combine(outputPath, "index.html")));
+            log.Event(LogEventLevel.Notice, "Component {ComponentId}: installed in {OutputPath}: {Installed}; component server not available, nothing downloaded",
+                componentId, outputPath, File.Exists(Path.Combine(outputPath, "index.html")));
             return Task.CompletedTask;
         }
     }

@@ -3,7 +3,7 @@
 // CWS_PORT setting, 8090 by default). It sends /cws/<_cwsPath>/<route> to the handler registered for
 // the route ({NAME} in a route is matched as the named group NAME) and serves the files under the
 // web root (<application root>/html) for every other path, as the processor's web server does.
-// Every controller in the process shares the one listener of its port.
+// The process has one controller (the driver keeps it in a static field), started once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,7 +89,7 @@ namespace Sellevan.Crestron.Cws
             {
                 port = 8090;
             }
-            _server = CwsServer.ForPort(port);
+            _server = new CwsServer(port);
         }
 
         public string BaseUrlIp
@@ -120,33 +120,18 @@ namespace Sellevan.Crestron.Cws
     }
 
     /// <summary>
-    /// One HttpListener on 127.0.0.1 per port, shared by every controller of the process.
+    /// The controller's HttpListener on 127.0.0.1.
     /// </summary>
     internal class CwsServer
     {
-        private static readonly Dictionary<int, CwsServer> Servers = new Dictionary<int, CwsServer>();
         private readonly Dictionary<string, Action<IHttpCwsRequest, IHttpCwsResponse>> _routes =
             new Dictionary<string, Action<IHttpCwsRequest, IHttpCwsResponse>>();
         private HttpListener _listener;
         public readonly int Port;
 
-        private CwsServer(int port)
+        public CwsServer(int port)
         {
             Port = port;
-        }
-
-        public static CwsServer ForPort(int port)
-        {
-            lock (Servers)
-            {
-                CwsServer server;
-                if (!Servers.TryGetValue(port, out server))
-                {
-                    server = new CwsServer(port);
-                    Servers.Add(port, server);
-                }
-                return server;
-            }
         }
 
         public void Add(string pattern, Action<IHttpCwsRequest, IHttpCwsResponse> handler)
@@ -159,16 +144,9 @@ namespace Sellevan.Crestron.Cws
 
         public void Start()
         {
-            lock (this)
-            {
-                if (_listener != null)
-                {
-                    return;
-                }
-                _listener = new HttpListener();
-                _listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
-                _listener.Start();
-            }
+            _listener = new HttpListener();
+            _listener.Prefixes.Add("http://127.0.0.1:" + Port + "/");
+            _listener.Start();
             Task.Run(async () =>
             {
                 while (true)
@@ -219,16 +197,12 @@ namespace Sellevan.Crestron.Cws
         }
 
         /// <summary>
-        /// Sends the file under the web root that the path names (index.html for a folder), or 404.
+        /// Sends the file under the web root that the path names, or 404.
         /// </summary>
         private static void ServeFile(string path, CwsResponse response)
         {
             string webRoot = Path.Combine(global::Crestron.SimplSharp.CrestronIO.Directory.GetApplicationRootDirectory(), "html");
             string file = Path.Combine(webRoot, Uri.UnescapeDataString(path).TrimStart('/'));
-            if (Directory.Exists(file))
-            {
-                file = Path.Combine(file, "index.html");
-            }
             if (!File.Exists(file))
             {
                 response.SetStatusCode(404);
@@ -240,11 +214,7 @@ namespace Sellevan.Crestron.Cws
             switch (Path.GetExtension(file).ToLowerInvariant())
             {
                 case ".html": contentType = "text/html"; break;
-                case ".js": contentType = "application/javascript"; break;
-                case ".css": contentType = "text/css"; break;
                 case ".json": contentType = "application/json"; break;
-                case ".svg": contentType = "image/svg+xml"; break;
-                case ".png": contentType = "image/png"; break;
                 default: contentType = "application/octet-stream"; break;
             }
             response.SetContentType(contentType);

@@ -21,11 +21,8 @@ namespace Sellevan.Core.Data.Sqlite.Mono
 {
     public class SqliteInstanceCreator
     {
-        private readonly string _databasePath;
-
         public SqliteInstanceCreator(string databasePath)
         {
-            _databasePath = databasePath;
         }
     }
 }
@@ -34,11 +31,8 @@ namespace Sellevan.LicencingServer.Client
 {
     public class SqliteLicenceClientDbFactory
     {
-        private readonly SqliteInstanceCreator _instanceCreator;
-
         public SqliteLicenceClientDbFactory(SqliteInstanceCreator instanceCreator)
         {
-            _instanceCreator = instanceCreator;
         }
     }
 

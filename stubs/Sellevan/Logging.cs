@@ -1,10 +1,9 @@
 // Stand-in for the maker's logging library (Sellevan.Logging): a small working logger with the
 // members the driver and the config component call. Each event at or above the level is one line,
-// with its properties filled into the message template, written to the console and to a file in
+// with the values passed filled into the message template, written to the console and to a file in
 // the folder given to GetLogger. The Seq sink is accepted and sends nothing.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Text.RegularExpressions;
 using Crestron.SimplSharp;
@@ -58,27 +57,20 @@ namespace Sellevan.Logging
     }
 
     /// <summary>
-    /// Properties attached to every later event of the process; a template placeholder with the
-    /// same name is filled from them when no value is passed.
+    /// Properties attached to every later event of the process: they go to the Seq sink, which
+    /// sends nothing, so they are not kept.
     /// </summary>
     public static class GlobalLogContextSerilog
     {
-        internal static readonly Dictionary<string, object> Properties = new Dictionary<string, object>();
-
         public static void PushProperty(string name, object value)
         {
-            lock (Properties)
-            {
-                Properties[name] = value;
-            }
         }
     }
 
     public static class LogFactory
     {
         /// <summary>
-        /// Creates the folder and returns a logger writing to "log-yyyyMMdd.txt" in it, or to
-        /// fileName when one is given.
+        /// Creates the folder and returns a logger writing to "log-yyyyMMdd.txt" in it.
         /// </summary>
         public static ILog GetLogger(string logFolder, string fileName, SerilogSeqParameters seqParameters = null,
             List<(string, object)> keyValuePairs = null, SinkCondition sinkCondition = null)
@@ -86,18 +78,10 @@ namespace Sellevan.Logging
             Directory.CreateDirectory(logFolder);
             var sinks = new LogSinks
             {
-                FilePath = Path.Combine(logFolder, fileName ?? "log-" + DateTime.Now.ToString("yyyyMMdd") + ".txt"),
-                Condition = sinkCondition ?? new SinkCondition { CrestronConsole = true, File = true }
+                FilePath = Path.Combine(logFolder, "log-" + DateTime.Now.ToString("yyyyMMdd") + ".txt"),
+                Condition = sinkCondition
             };
-            var properties = new Dictionary<string, object>();
-            if (keyValuePairs != null)
-            {
-                foreach (var pair in keyValuePairs)
-                {
-                    properties[pair.Item1] = pair.Item2;
-                }
-            }
-            return new Logger(sinks, properties);
+            return new Logger(sinks, null);
         }
     }
 
@@ -114,14 +98,14 @@ namespace Sellevan.Logging
 
     internal class Logger : ILog
     {
-        private static readonly Regex Placeholder = new Regex(@"\{\{|\}\}|\{[@$]?([A-Za-z0-9_ ]+)(?::([^}]+))?\}");
+        private static readonly Regex Placeholder = new Regex(@"\{[A-Za-z0-9_]+\}");
         private readonly LogSinks _sinks;
-        private readonly Dictionary<string, object> _properties;
+        private readonly string _sourceContext;
 
-        public Logger(LogSinks sinks, Dictionary<string, object> properties)
+        public Logger(LogSinks sinks, string sourceContext)
         {
             _sinks = sinks;
-            _properties = properties;
+            _sourceContext = sourceContext;
         }
 
         public LogEventLevel LogLevel
@@ -142,7 +126,7 @@ namespace Sellevan.Logging
 
         public ILog ForContext(string sourceContext)
         {
-            return new Logger(_sinks, new Dictionary<string, object>(_properties) { ["SourceContext"] = sourceContext });
+            return new Logger(_sinks, sourceContext);
         }
 
         public void SetCondition(SinkConditionType sink, bool enabled)
@@ -151,46 +135,22 @@ namespace Sellevan.Logging
             {
                 _sinks.Condition.CrestronConsole = enabled;
             }
-            else
-            {
-                _sinks.Condition.SeqSink = enabled;
-            }
         }
 
         /// <summary>
-        /// Fills each {Name} in turn from the values passed, then from this logger's and the
-        /// global properties; a placeholder with no value is left as written.
+        /// Fills each {Name} in turn from the values passed; a placeholder with no value is left
+        /// as written.
         /// </summary>
         private string Render(string template, object[] values)
         {
-            if (template == null)
-            {
-                return "";
-            }
             int next = 0;
             return Placeholder.Replace(template, m =>
             {
-                if (m.Value == "{{") return "{";
-                if (m.Value == "}}") return "}";
-                object value;
-                if (values != null && next < values.Length)
+                if (next == values.Length)
                 {
-                    value = values[next++];
+                    return m.Value;
                 }
-                else if (!_properties.TryGetValue(m.Groups[1].Value, out value))
-                {
-                    lock (GlobalLogContextSerilog.Properties)
-                    {
-                        if (!GlobalLogContextSerilog.Properties.TryGetValue(m.Groups[1].Value, out value))
-                        {
-                            return m.Value;
-                        }
-                    }
-                }
-                if (m.Groups[2].Success && value is IFormattable formattable)
-                {
-                    return formattable.ToString(m.Groups[2].Value, CultureInfo.InvariantCulture);
-                }
+                object value = values[next++];
                 return value == null ? "null" : value.ToString();
             });
         }
@@ -201,18 +161,13 @@ namespace Sellevan.Logging
             {
                 return;
             }
-            object context;
             string line = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " [" + level + "] "
-                + (_properties.TryGetValue("SourceContext", out context) ? context + ": " : "") + message;
+                + (_sourceContext != null ? _sourceContext + ": " : "") + message;
             lock (_sinks.Lock)
             {
                 if (_sinks.Condition.CrestronConsole)
                 {
                     CrestronConsole.PrintLine(line);
-                }
-                if (_sinks.Condition.Console)
-                {
-                    Console.WriteLine(line);
                 }
                 if (_sinks.Condition.File)
                 {

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Crestron.RAD.Common.Enums;
-using Crestron.RAD.Common.Helpers;
 using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.Common.Transports;
 using Crestron.SimplSharp;
@@ -89,8 +88,7 @@ namespace Crestron.RAD.Common.Interfaces
 namespace Crestron.RAD.Common.Helpers
 {
     /// <summary>
-    /// Reads the driver data's DeviceSupport either as an object of feature names to flags or as an
-    /// array of the supported feature names (each then true); writes it as an object.
+    /// Reads and writes the driver data's DeviceSupport as an object of feature names to flags.
     /// </summary>
     public class DeviceSupportConverter : JsonConverter
     {
@@ -102,10 +100,6 @@ namespace Crestron.RAD.Common.Helpers
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
             var token = JToken.Load(reader);
-            if (token.Type == JTokenType.Array)
-            {
-                return token.Values<string>().ToDictionary(name => name, name => true);
-            }
             return token.Type == JTokenType.Object ? token.ToObject<Dictionary<string, bool>>() : null;
         }
 
@@ -119,14 +113,11 @@ namespace Crestron.RAD.Common.Helpers
 namespace Crestron.RAD.Common.BasicDriver
 {
     /// <summary>
-    /// The driver's JSON data: the features it supports, and whatever else the file holds.
+    /// The driver's JSON data: the features it supports.
     /// </summary>
     public class BaseRootObject
     {
         public Dictionary<string, bool> DeviceSupport { get; set; }
-
-        [JsonExtensionData]
-        public IDictionary<string, JToken> Other { get; set; }
     }
 
     /// <summary>
@@ -138,44 +129,25 @@ namespace Crestron.RAD.Common.BasicDriver
 
     public class CommandSet
     {
-        public string Name { get; private set; }
         public string Command { get; private set; }
-        public CommonCommandGroupType CommandGroup { get; private set; }
         public object[] Parameters { get; private set; }
-        public bool IsQueueable { get; private set; }
-        public CommandPriority Priority { get; private set; }
-        public StandardCommandsEnum StandardCommand { get; private set; }
 
         public CommandSet(string name, string command, CommonCommandGroupType commandGroup, object[] parameters, bool isQueueable, CommandPriority priority, StandardCommandsEnum standardCommand)
         {
-            Name = name;
             Command = command;
-            CommandGroup = commandGroup;
             Parameters = parameters;
-            IsQueueable = isQueueable;
-            Priority = priority;
-            StandardCommand = standardCommand;
         }
     }
 
     public class UserAttribute
     {
-        public UserAttributeType Type { get; set; }
         public string Id { get; set; }
-        public string Label { get; set; }
-        public string Description { get; set; }
-        public bool Persistent { get; set; }
-        public UserAttributeRequiredForConnectionType RequiredForConnection { get; set; }
-        public UserAttributeDataType DataType { get; set; }
         public string Data { get; set; }
-        public string DefaultValueLabel { get; set; }
-        public object Value { get; set; }
     }
 
     /// <summary>
-    /// The driver class a host loads. The host gives it its data (ConvertJsonFileToDriverData), lets
-    /// it build its protocol (the driver's own Initialize), sets the user attributes (SetUserAttribute,
-    /// handed on to DeviceProtocol) and then calls Connect.
+    /// The driver class a host loads. The host lets it build its protocol (the driver's own Initialize),
+    /// sets the user attributes (SetUserAttribute, handed on to DeviceProtocol) and then calls Connect.
     /// </summary>
     public abstract class ABasicDriver : IDisposable
     {
@@ -193,7 +165,7 @@ namespace Crestron.RAD.Common.BasicDriver
         public abstract CType AbstractClassType { get; }
 
         /// <summary>
-        /// The user attributes in the order added, each with its current value (its data until set).
+        /// The user attributes in the order added, each with its id and its default data.
         /// </summary>
         public IEnumerable<UserAttribute> UserAttributes
         {
@@ -221,16 +193,8 @@ namespace Crestron.RAD.Common.BasicDriver
         {
             _userAttributes.Add(new UserAttribute
             {
-                Type = type,
                 Id = id,
-                Label = label,
-                Description = description,
-                Persistent = persistent,
-                RequiredForConnection = requiredForConnection,
-                DataType = dataType,
-                Data = data,
-                DefaultValueLabel = defaultValueLabel,
-                Value = data
+                Data = data
             });
         }
 
@@ -241,22 +205,7 @@ namespace Crestron.RAD.Common.BasicDriver
 
         public void SetUserAttribute(string attributeId, string attributeValue)
         {
-            KeepValue(attributeId, attributeValue);
             DeviceProtocol?.SetUserAttribute(attributeId, attributeValue);
-        }
-
-        public void SetUserAttribute(string attributeId, bool attributeValue)
-        {
-            KeepValue(attributeId, attributeValue);
-            DeviceProtocol?.SetUserAttribute(attributeId, attributeValue);
-        }
-
-        private void KeepValue(string attributeId, object value)
-        {
-            foreach (var attribute in _userAttributes.Where(a => a.Id == attributeId))
-            {
-                attribute.Value = value;
-            }
         }
 
         private string SettingsFile
@@ -299,7 +248,6 @@ namespace Crestron.RAD.Common.BasicDriver
 
         public virtual void Connect()
         {
-            ConnectionTransport?.Start();
         }
 
         public virtual void Reconnect()
@@ -347,38 +295,27 @@ namespace Crestron.RAD.Common.BasicDriver
 
             public void Warning(string message)
             {
-                if (_protocol.CustomLogger != null)
-                {
-                    _protocol.CustomLogger("Warning: " + message + "\n");
-                }
-                else
-                {
-                    CrestronConsole.PrintLine("Warning: " + message);
-                }
+                _protocol.CustomLogger("Warning: " + message + "\n");
             }
         }
 
         protected ABaseDriverProtocol(ISerialTransport transport, byte id)
         {
             Transport = transport;
-            Id = id;
             Logger = new ProtocolLogger(this);
         }
 
         protected ISerialTransport Transport { get; private set; }
-        public byte Id { get; private set; }
         public bool EnableLogging { get; set; }
         public bool EnableStackTrace { get; set; }
         public Action<string> CustomLogger { get; set; }
         public ProtocolLogger Logger { get; private set; }
         public bool IsConnected { get; private set; }
-        public object DriverData { get; private set; }
 
         public event Action<string> RxOut;
 
         public virtual void Initialize(object driverData)
         {
-            DriverData = driverData;
         }
 
         public virtual void SetUserAttribute(string attributeId, string attributeValue)

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Crestron.RAD.Common.Enums;
 using Crestron.RAD.Common.Events;
-using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.DeviceTypes.SecuritySystem;
 
 namespace Crestron.RAD.Common.Enums
@@ -167,26 +166,22 @@ namespace Crestron.RAD.DeviceTypes.SecuritySystem
     {
         public int Index { get; private set; }
         public SecuritySystemCommandType CommandType { get; private set; }
-        public bool RequiresPassword { get; private set; }
 
         public SecuritySystemAreaCommand(int index, SecuritySystemCommandType commandType, bool requiresPassword)
         {
             Index = index;
             CommandType = commandType;
-            RequiresPassword = requiresPassword;
         }
     }
 
     public class SecuritySystemOperationalResult
     {
-        public int Id { get; private set; }
         public SecuritySystemCommandType CommandType { get; set; }
         public List<int> TargetComponentId { get; set; }
         public SecuritySystemOperationalResultCode Result { get; set; }
 
         public SecuritySystemOperationalResult(int id)
         {
-            Id = id;
         }
     }
 
