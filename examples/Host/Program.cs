@@ -12,7 +12,6 @@ using System.Linq;
 using AjaxModuleComms;
 using AjaxSecurity;
 using Crestron.SimplSharp;
-using Crestron.RAD.Common.Interfaces;
 using Crestron.RAD.DeviceTypes.SecuritySystem;
 
 public static class Program
@@ -92,8 +91,8 @@ public static class Program
 
     private static void ListAreas(AjaxSecuritySystem driver)
     {
-        var zones = driver.GetAllZones() ?? Enumerable.Empty<ISecuritySystemZone>();
-        foreach (var area in driver.GetAreas() ?? Enumerable.Empty<ISecuritySystemArea>())
+        var zones = driver.GetAllZones();
+        foreach (var area in driver.GetAreas())
         {
             Console.WriteLine($"[host] area {area.Index} \"{area.Name}\": {string.Join(", ", area.GetActiveStates())}");
             foreach (var zone in zones.Where(z => z.AreaIndex == area.Index))
@@ -103,6 +102,6 @@ public static class Program
 
     private static string Describe(SecuritySystemOperationalResult result)
     {
-        return result == null ? "none" : $"{result.CommandType} areas {string.Join(",", result.TargetComponentId ?? new List<int>())}: {result.Result}";
+        return result == null ? "none" : $"{result.CommandType} areas {string.Join(",", result.TargetComponentId)}: {result.Result}";
     }
 }

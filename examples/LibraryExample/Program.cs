@@ -49,7 +49,7 @@ public static class Program
 
     private static string Setting(string[] args, int index, string variable, string fallback)
     {
-        if (args != null && args.Length > index) return args[index];
+        if (args.Length > index) return args[index];
         return Environment.GetEnvironmentVariable(variable) ?? fallback;
     }
 }

@@ -25,7 +25,7 @@ namespace Tests.Diagnostics
         [Fact]
         public void UnreachableHubFailsAndSkipsAreas()
         {
-            var report = AjaxTroubleshooter.Run(new DiagnosticsSnapshot { CloudAuthenticated = true, HubId = "00A1B2C3", AreaCount = 2, ZoneCount = 5 });
+            var report = AjaxTroubleshooter.Run(new DiagnosticsSnapshot { CloudAuthenticated = true, HubId = "00A1B2C3" });
 
             Assert.Equal(CheckStatus.Fail, report.Checks[2].Status);
             Assert.Contains("00A1B2C3", report.Checks[2].Detail);

@@ -25,6 +25,7 @@ namespace Tests.AjaxDriver
             SignedIn();
             Directory.CreateDirectory(Path.Combine(ConfigFolder, "sub"));
             File.WriteAllText(Path.Combine(ConfigFolder, "sub", "Other.json"), "{\"RoomName\":\"Porch\"}");
+            File.WriteAllText(Path.Combine(ConfigFolder, "..", "Secret.json"), "{}");
             string sia = Path.Combine(ConfigFolder, "SiaData.json");
 
             JToken list = FilesData("files");

@@ -117,17 +117,5 @@ namespace Tests.AjaxDriver
             }
             return text.ToString();
         }
-
-        /// <summary>A DC-09 frame with its length and hex CRC (CRC-16, polynomial 0x8005 reflected, start 0).</summary>
-        public static byte[] Frame(string content, int crcError = 0)
-        {
-            ushort crc = 0;
-            foreach (byte b in Encoding.ASCII.GetBytes(content))
-            {
-                crc ^= b;
-                for (int i = 0; i < 8; i++) crc = (crc & 1) != 0 ? (ushort)(crc >> 1 ^ 0xA001) : (ushort)(crc >> 1);
-            }
-            return Encoding.ASCII.GetBytes("\n" + ((crc + crcError) & 0xFFFF).ToString("X4") + "0" + content.Length.ToString("X3") + content + "\r");
-        }
     }
 }

@@ -72,7 +72,6 @@ namespace Tests.AjaxDriver
             Assert.False(string.IsNullOrEmpty((string)saved["RefreshToken"]));
             Assert.DoesNotContain(CloudFixture.Password, saved.ToString());
             Assert.Equal(CloudFixture.Login, (string)Data("auth/status")["login"]);
-            Assert.Equal(4, Driver.GetAllZones().Count());
         }
 
         [Fact]

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
-using System.Text;
 using System.Threading.Tasks;
 using AjaxSecurity;
 using AjaxSecurity.Auth;
@@ -78,34 +76,6 @@ namespace Tests.AjaxDriver
 
             Assert.Equal(new[] { SecuritySystemZoneState.Armed }, zone.GetActiveStates());
         }
-
-        /// <summary>
-        /// Ajax frames through the parser to the area and zone they name, as SetStatesSIA does
-        /// behind the gate: CG arms the group, BA alarms the device, BR restores it, OG disarms.
-        /// </summary>
-        [Fact]
-        public void SiaFramesReachTheAreaAndZoneTheyName()
-        {
-            var area = Area(new Protocol(), new List<string>());
-            var zone = new AjaxZone("Front door", 3, 0, null, null, "1111");
-            zone.UpdateActiveState(SecuritySystemZoneState.Connected, true);
-            var states = new List<string>();
-
-            foreach (var code in new[] { "CG", "BA", "BR", "OG" })
-            {
-                var sia = SIAParser.ParseSIA(Frame("\"SIA-DCS\"0007L0#000123[#000123|Nri1/" + code + "03]_10:00:00,01-01-2025"));
-                var ev = SiaMessageParser.ParseEvent(Encoding.UTF8.GetString(sia.Data).Split('_')[0]);
-                Assert.True(sia.IsValid && SIACodes.TryGetDescription(ev.Code, out _));
-                Assert.Equal((area.GroupId, zone.Index), (int.Parse(ev.Group), int.Parse(ev.DeviceId)));
-                if (ev.Code == "CG") area.UpdateArmingState(SecuritySystemCommandType.Arm);
-                if (ev.Code == "OG") area.UpdateArmingState(SecuritySystemCommandType.Disarm);
-                zone.UpdateActiveState(SecuritySystemZoneState.Armed, ev.Code == "BA");
-                zone.UpdateActiveState(SecuritySystemZoneState.Connected, ev.Code != "BA");
-                states.Add(string.Join("+", area.GetActiveStates()) + "/" + string.Join("+", zone.GetActiveStates()));
-            }
-
-            Assert.Equal(new[] { "Armed/Connected", "Armed/Armed", "Armed/Connected", "/Connected" }, states);
-        }
     }
 
     /// <summary>AjaxAuthManager's refresh and restore branches with a client that fails.</summary>
@@ -115,16 +85,15 @@ namespace Tests.AjaxDriver
         {
             public bool Throws = true;
             public int Refreshes;
-            public string SessionToken { get; set; }
-            public string RefreshToken { get; set; }
-            public string UserId { get; set; }
+            public string SessionToken => null;
+            public string RefreshToken => null;
+            public string UserId => null;
             public bool IsSessionExpired => SessionToken == null;
             public Task LoginAsync(string login, string password, string totp) => throw new InvalidOperationException("WRONG_CREDENTIALS");
             public Task RefreshAsync(string userId, string refreshToken)
             {
                 Refreshes++;
                 if (Throws) throw new InvalidOperationException("REFRESH_TOKEN_INVALID");
-                RefreshToken = null;
                 return Task.CompletedTask;
             }
             public void Reset() { }

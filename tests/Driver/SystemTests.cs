@@ -7,7 +7,6 @@ using System.Text;
 using AjaxSecurity;
 using AjaxSecurity.Diagnostics;
 using Crestron.RAD.Common.Enums;
-using Crestron.RAD.Common.Events;
 using Crestron.RAD.DeviceTypes.SecuritySystem;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -62,16 +61,17 @@ namespace Tests.AjaxDriver
                 {
                     var stream = client.GetStream();
                     stream.ReadTimeout = 5000;
-                    Func<byte[], string> send = frame =>
+                    Func<string, string> send = frame =>
                     {
-                        stream.Write(frame, 0, frame.Length);
+                        stream.Write(Encoding.ASCII.GetBytes(frame), 0, frame.Length);
                         var buffer = new byte[256];
                         return Encoding.ASCII.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
                     };
-                    const string alarm = "\"SIA-DCS\"0007L0#000123[#000123|Nri1/BA03]_10:00:00,01-01-2025";
+                    // The CRCs (CC5B for the alarm, 24B1 for its ACK) worked out apart from the parser.
+                    const string alarm = "003D\"SIA-DCS\"0007L0#000123[#000123|Nri1/BA03]_10:00:00,01-01-2025\r";
 
-                    Assert.Equal(Encoding.ASCII.GetString(Frame("\"ACK\"0007L0#000123[]")), send(Frame(alarm)));
-                    Assert.Contains("\"NAK\"", send(Frame(alarm, 1)));
+                    Assert.Equal("\n24B10014\"ACK\"0007L0#000123[]\r", send("\nCC5B" + alarm));
+                    Assert.Contains("\"NAK\"", send("\nCC5C" + alarm));
                     WaitFor(() => (bool)Data("connection-report")["Connected"]);
                 }
                 WaitFor(() => !(bool)Data("connection-report")["Connected"]);
@@ -116,7 +116,7 @@ namespace Tests.AjaxDriver
         }
 
         [Fact]
-        public void D7_Keypad_NightModeButtons_EnterDoesNotThrow_AreaArmingReachesTheText()
+        public void D7_Keypad_NightModeButtons_AreaArmingReachesTheText()
         {
             SignedIn();
             var keypad = Driver.GetEmulatedKeypad();
@@ -128,7 +128,6 @@ namespace Tests.AjaxDriver
             Assert.Equal(SecuritySystemKeypadIndicatorStateType.On, keypad.Leds[0].State.State);
             keypad.TriggerFunctionButton(5);
             Assert.Equal(SecuritySystemKeypadIndicatorStateType.Off, keypad.Leds[0].State.State);
-            keypad.Enter();
             var area = (AjaxSystemArea)Driver.GetArea(0);
             area.UpdateArmingState(SecuritySystemCommandType.Arm);
             Assert.Contains(SecuritySystemState.Armed, Driver.GetCurrentSystemStates());

@@ -161,6 +161,7 @@ namespace Tests
         public async Task RequestWithoutSessionToken_IsRefused()
         {
             var api = await _cloud.SignInAsync();
+            await Use<UserService>(api);
             var user = await (await api.Call<UserService>()).GetUserById(UserId);
             Assert.Equal(401, user.StatusCode);
             Assert.Null(user.login);

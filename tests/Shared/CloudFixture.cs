@@ -49,8 +49,7 @@ namespace Tests
             return port;
         }
 
-        public AjaxCloudServer Server { get; }
-        public string BaseUrl => Server.BaseUrl;
+        private AjaxCloudServer Server { get; }
         public string StateFile { get; }
         /// <summary>The Crestron stand-in's application root (CRESTRON_ROOT).</summary>
         public string Root { get; }
@@ -64,7 +63,7 @@ namespace Tests
         /// <summary>A Hardware signed in as the sample user.</summary>
         public async Task<Hardware> SignInAsync()
         {
-            var api = new Hardware(BaseUrl, ApiKey);
+            var api = new Hardware(Server.BaseUrl, ApiKey);
             await api.Login(new TokenRequestDTO { login = Login, passwordHash = Password, userRole = AjaxUserTypes.User.ToString() });
             return api;
         }

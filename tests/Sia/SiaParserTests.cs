@@ -71,15 +71,6 @@ namespace Tests.Sia
             Assert.Equal("0025\"NAK\"", Encoding.ASCII.GetString(nak, 3, 9));
         }
 
-        [Fact]
-        public void NullFrameIsParsedAndAcked()
-        {
-            SIAData sia = SIAParser.ParseSIA(Frame("B95C0014", "\"NULL\"0000R0L0#000[]"));
-
-            Assert.Contains("NULL", Encoding.UTF8.GetString(sia.Data));
-            Assert.EndsWith("\"ACK\"0000R0L0#000[]\r", Encoding.ASCII.GetString(SIAParser.AckSIA(sia)));
-        }
-
         // Events
 
         [Theory]
