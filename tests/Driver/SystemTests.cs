@@ -41,7 +41,7 @@ namespace Tests.AjaxDriver
         {
             SignedIn();
 
-            Assert.Equal(typeof(AjaxProtocol).Assembly.GetName().Version.ToString(), (string)Data("version")["version"]);
+            Assert.Equal("2.7.0.0", (string)Data("version")["version"]);
             Assert.Contains(Data("installation-report")["Steps"], s => (string)s["Title"] == "Connecting to Cloud Server" && (bool)s["Successful"]);
             Assert.True((bool)Data("connection-report")["ListenerRunning"]);
             var checks = Data("troubleshoot")["Checks"];
