@@ -28,17 +28,18 @@ namespace Ajax.Library
                 AuthData.TokenKey = result.sessionToken;
                 AuthData.RefreshTokenKey = result.refreshToken;
                 AuthData.UserID = result.userId;
-                AuthData.TokenDate = DateTime.Now;
+                // A refused login leaves no session, so it reads as expired rather than fresh.
+                AuthData.TokenDate = string.IsNullOrEmpty(result.sessionToken) ? (DateTime?)null : DateTime.Now;
             }
         }
 
         public async Task RefreshToken(RefreshTokenRequestDTO request) {
             var service = await CallInternal<AuthService>();
-            // The session token has to be set after CallInternal, because CallInternal resets the
-            // shared default headers.
+            // CallInternal builds the service with the api key alone; the session token goes on it.
             service.SetSessionToken(AuthData.TokenKey);
             var result = await service.RefreshToken(request);
-            if (result != null) {
+            // A refused refresh keeps the stored tokens, so a later refresh can still succeed.
+            if (result != null && !string.IsNullOrEmpty(result.sessionToken)) {
                 AuthData.TokenKey = result.sessionToken;
                 AuthData.RefreshTokenKey = result.refreshToken;
                 AuthData.UserID = result.userId;
@@ -61,13 +62,15 @@ namespace Ajax.Library
                 });
             }
 
-            return await CallInternal<T>();
+            var service = await CallInternal<T>();
+            if (!string.IsNullOrEmpty(AuthData.TokenKey))
+                service.SetSessionToken(AuthData.TokenKey);
+            return service;
         }
 
         /// <summary>
-        /// Each call makes a new service but reuses the shared client. The api key is added again
-        /// after the header reset in SetUrl, and no session token carries over from an earlier
-        /// call.
+        /// Each call makes a new service with its own client over the shared handler, holding the
+        /// api key alone, so no session token carries over from an earlier call.
         /// </summary>
         private Task<T> CallInternal<T>() where T : IHardwareService, new() {
             var instance = new T();

@@ -85,10 +85,11 @@ namespace Tests.AjaxDriver
         {
             public bool Throws = true;
             public int Refreshes;
-            public string SessionToken => null;
-            public string RefreshToken => null;
-            public string UserId => null;
-            public bool IsSessionExpired => SessionToken == null;
+            public string Tokens;
+            public string SessionToken => Tokens;
+            public string RefreshToken => Tokens;
+            public string UserId => Tokens;
+            public bool IsSessionExpired => true;
             public Task LoginAsync(string login, string password, string totp) => throw new InvalidOperationException("WRONG_CREDENTIALS");
             public Task RefreshAsync(string userId, string refreshToken)
             {
@@ -138,6 +139,10 @@ namespace Tests.AjaxDriver
 
             Assert.False(await _auth.EnsureSessionAsync());
             Assert.Equal(1, _client.Refreshes);
+
+            // A refused refresh keeps the old tokens, still expired.
+            _client.Tokens = "old";
+            Assert.False(await _auth.EnsureSessionAsync());
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
 using Ajax.Library;
 using Ajax.Library.DTO.Auth;
@@ -56,6 +57,14 @@ namespace Tests
             var hubs = await (await Use<HubService>(api)).GetUserHubsById(UserId);
             Assert.NotEqual(refreshed, api.AuthData.TokenKey);
             Assert.Equal(200, hubs.StatusCode);
+
+            // A refused refresh keeps the session; a refused login leaves none.
+            refreshed = api.AuthData.TokenKey;
+            await api.RefreshToken(new RefreshTokenRequestDTO { userId = UserId, refreshToken = "stale" });
+            Assert.Equal(refreshed, api.AuthData.TokenKey);
+            var refused = new Hardware(Environment.GetEnvironmentVariable("AJAX_API_URL"), ApiKey);
+            await refused.Login(new TokenRequestDTO { login = Login, passwordHash = "wrong", userRole = AjaxUserTypes.User.ToString() });
+            Assert.True(refused.AuthData.IsTokenExpired);
         }
 
         [Fact]
@@ -67,6 +76,8 @@ namespace Tests
             var arm = await hubs.ArmingCommandByUserIdAndHubId(new ArmingCommandRequestDTO { command = AjaxArmCommand.Arm.ToString(), ignoreProblems = true }, UserId, HubId);
             Assert.Equal(202, arm.StatusCode);
             Assert.Equal("ARMED", (await hubs.GetArmingCommandByUserIdAndHubId(arm.token, UserId, HubId)).status);
+            // The token went with that request alone.
+            Assert.Equal(404, (await hubs.GetArmingCommandByUserIdAndHubId(null, UserId, HubId)).StatusCode);
             Assert.Equal("ARMED", (await hubs.GetUserHubDetailByUserIdAndHubId(UserId, HubId)).Detail[0].state);
 
             var panic = await hubs.PanicCommandByUserIdAndHubId(new PanicCommandRequestDTO { location = new Location { latitude = 50.45, longitude = 30.52 } }, UserId, HubId);
@@ -158,13 +169,45 @@ namespace Tests
         }
 
         [Fact]
-        public async Task RequestWithoutSessionToken_IsRefused()
+        public async Task CallCarriesItsOwnSessionToken_AndNoOtherOne()
         {
             var api = await _cloud.SignInAsync();
-            await Use<UserService>(api);
-            var user = await (await api.Call<UserService>()).GetUserById(UserId);
+            Assert.Equal(Login, (await (await api.Call<UserService>()).GetUserById(UserId)).login);
+
+            var user = await (await new Hardware(Environment.GetEnvironmentVariable("AJAX_API_URL"), ApiKey).Call<UserService>()).GetUserById(UserId);
             Assert.Equal(401, user.StatusCode);
             Assert.Null(user.login);
+        }
+
+        [Fact]
+        public async Task ErrorWithAnEmptyBody_GivesItsStatus()
+        {
+            var listener = new HttpListener();
+            var url = "http://127.0.0.1:" + FreePort() + "/api/";
+            listener.Prefixes.Add(url);
+            listener.Start();
+            _ = Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    try { var context = listener.GetContext(); context.Response.StatusCode = 502; context.Response.Close(); }
+                    catch (Exception) { }
+                }
+            });
+            try
+            {
+                var api = new Hardware(url, ApiKey);
+                await api.Login(new TokenRequestDTO { login = Login, passwordHash = Password });
+                Assert.Equal(502, (await (await api.Call<ProService>()).FindUser(Login, null)).StatusCode);
+                Assert.Equal(502, (await (await api.Call<UserService>()).GetUserById(UserId)).StatusCode);
+                var hubs = await api.Call<HubService>();
+                Assert.Empty((await hubs.GetUserHubsById(UserId)).Detail);
+                Assert.Equal(502, (await hubs.GetArmingCommandByUserIdAndHubId("token", UserId, HubId)).StatusCode);
+            }
+            finally
+            {
+                listener.Close();
+            }
         }
     }
 

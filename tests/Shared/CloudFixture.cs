@@ -12,10 +12,9 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// One cloud stand-in for the whole run, on a free port with a copy of the sample state:
-    /// Ajax.Library's static HttpClient keeps the first base address it is given. AJAX_API_URL
-    /// points at it before any test of the "Cloud" collection runs, and CRESTRON_ROOT and CWS_PORT
-    /// are set for the driver's tests.
+    /// One cloud stand-in for the whole run, on a free port with a copy of the sample state.
+    /// AJAX_API_URL points at it before any test of the "Cloud" collection runs, and CRESTRON_ROOT
+    /// and CWS_PORT are set for the driver's tests.
     /// </summary>
     public class CloudFixture : IDisposable
     {

@@ -128,7 +128,8 @@ namespace AjaxSecurity.Auth
                 return false;
             }
 
-            if (string.IsNullOrEmpty(_client.SessionToken) || string.IsNullOrEmpty(_client.RefreshToken))
+            // A refused refresh keeps the old tokens, so the session is still expired.
+            if (string.IsNullOrEmpty(_client.SessionToken) || string.IsNullOrEmpty(_client.RefreshToken) || _client.IsSessionExpired)
             {
                 _log("Session refresh returned no tokens — re-sign-in required.");
                 IsAuthenticated = false;

@@ -13,10 +13,10 @@ namespace Ajax.Library.Service.Abstract
         {
             StringContent dataContent = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
 
-            // When called through Hardware, the only header on the shared client is the api key.
+            // When called through Hardware, the only header on the client is the api key.
             HttpResponseMessage response = await _client.PostAsync(Constant.HardwareEndpoints.LoginEndpoint, dataContent);
 
-            TokenResponseDTO result = JsonConvert.DeserializeObject<TokenResponseDTO>(await response.Content.ReadAsStringAsync());
+            TokenResponseDTO result = JsonConvert.DeserializeObject<TokenResponseDTO>(await response.Content.ReadAsStringAsync()) ?? new TokenResponseDTO();
 
             result.StatusCode = (int)response.StatusCode;
 
@@ -31,7 +31,7 @@ namespace Ajax.Library.Service.Abstract
             // request.
             HttpResponseMessage response = await _client.PostAsync(Constant.HardwareEndpoints.RefreshTokenEndpoint, dataContent);
 
-            RefreshTokenResponseDTO result = JsonConvert.DeserializeObject<RefreshTokenResponseDTO>(await response.Content.ReadAsStringAsync());
+            RefreshTokenResponseDTO result = JsonConvert.DeserializeObject<RefreshTokenResponseDTO>(await response.Content.ReadAsStringAsync()) ?? new RefreshTokenResponseDTO();
 
             // StatusCode comes from the HTTP response, not from the body.
             result.StatusCode = (int)response.StatusCode;

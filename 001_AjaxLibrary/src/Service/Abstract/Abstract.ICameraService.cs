@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 namespace Ajax.Library.Service.Abstract
 {
     /// <summary>
-    /// Camera reads only, sent over the shared client with the headers currently set on it.
+    /// Camera reads only, sent over this service's client with the headers currently set on it.
     /// </summary>
     public class CameraService : IHardwareService, ICameraService
     {

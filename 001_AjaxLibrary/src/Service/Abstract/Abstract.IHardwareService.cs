@@ -5,12 +5,15 @@ namespace Ajax.Library.Service.Abstract
 {
     public abstract class IHardwareService
     {
-        public static HttpClient _client = new HttpClient();
+        private static readonly HttpMessageHandler _handler = new HttpClientHandler();
+
+        public HttpClient _client = new HttpClient(_handler, false);
 
         public IHardwareService SetUrl(string baseUrl)
         {
-            // Every service shares this one static client. Only the first base URL is ever
-            // applied, and every later call wipes all default headers, session tokens included.
+            // Each service has its own client over one shared handler, so its base URL and
+            // headers are its own. A later call on the same service keeps the first base URL and
+            // wipes the headers set so far.
             if (_client.BaseAddress == null)
             {
                 _client.BaseAddress = new Uri(baseUrl);
@@ -32,6 +35,7 @@ namespace Ajax.Library.Service.Abstract
 
         public IHardwareService SetSessionToken(string token)
         {
+            _client.DefaultRequestHeaders.Remove("x-session-token");
             _client.DefaultRequestHeaders.Add("x-session-token", token);
 
             return this;

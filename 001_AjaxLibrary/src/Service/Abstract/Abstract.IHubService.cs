@@ -9,8 +9,8 @@ using System.Threading.Tasks;
 namespace Ajax.Library.Service.Abstract
 {
     /// <summary>
-    /// Hub reads and hub-level commands. Every request goes over the shared client with whatever
-    /// default headers it holds at that moment.
+    /// Hub reads and hub-level commands. Every request goes over this service's client with
+    /// whatever default headers it holds at that moment.
     /// </summary>
     public class HubService : IHardwareService, IHubService
     {
@@ -22,7 +22,7 @@ namespace Ajax.Library.Service.Abstract
 
             HttpResponseMessage responseA = await _client.GetAsync(uriA);
 
-            List<UserHubSummaryDetailResponseDTO> getUserHubResult = JsonConvert.DeserializeObject<List<UserHubSummaryDetailResponseDTO>>(await responseA.Content.ReadAsStringAsync());
+            List<UserHubSummaryDetailResponseDTO> getUserHubResult = JsonConvert.DeserializeObject<List<UserHubSummaryDetailResponseDTO>>(await responseA.Content.ReadAsStringAsync()) ?? new List<UserHubSummaryDetailResponseDTO>();
 
             // One list request, then one detail request per hub, sent one after another: 3 hubs
             // cost 4 requests. Detail keeps the order of the summary list.
@@ -73,22 +73,17 @@ namespace Ajax.Library.Service.Abstract
         {
             GetArmingCommandResponseDTO result = new GetArmingCommandResponseDTO();
 
+            // This reads the same endpoint that the arming PUT writes to. The token goes on this
+            // request alone; an empty token sends none.
+            var request = new HttpRequestMessage(HttpMethod.Get, string.Format(Constant.HardwareEndpoints.ArmingCommandByUserIdAndHubIdEndpoint, userId, hubId));
             if (!string.IsNullOrEmpty(token))
-            {
-                // HttpHeaders.Add appends values, so an earlier token is removed first to keep a
-                // single value. The header stays on the shared client until SetUrl clears it. An
-                // empty token leaves any previous one in place.
-                if (_client.DefaultRequestHeaders.Contains("token"))
-                    _client.DefaultRequestHeaders.Remove("token");
-                _client.DefaultRequestHeaders.Add("token", token);
-            }
+                request.Headers.Add("token", token);
 
-            // This reads the same endpoint that the arming PUT writes to.
-            HttpResponseMessage response = await _client.GetAsync(string.Format(Constant.HardwareEndpoints.ArmingCommandByUserIdAndHubIdEndpoint, userId, hubId));
+            HttpResponseMessage response = await _client.SendAsync(request);
 
             var aux = await response.Content.ReadAsStringAsync();
 
-            result = JsonConvert.DeserializeObject<GetArmingCommandResponseDTO>(aux);
+            result = JsonConvert.DeserializeObject<GetArmingCommandResponseDTO>(aux) ?? result;
 
             result.StatusCode = (int)response.StatusCode;
 

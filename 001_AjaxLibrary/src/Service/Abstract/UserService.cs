@@ -35,7 +35,7 @@ namespace Ajax.Library.Service.Abstract
             var response = await _client.GetAsync(
            url);
             var jsonResult = await response.Content.ReadAsStringAsync();
-            result = JsonConvert.DeserializeObject<FindUserResponseDTO>(jsonResult);
+            result = JsonConvert.DeserializeObject<FindUserResponseDTO>(jsonResult) ?? result;
             // The status is set after deserializing because it comes from the response, not the
             // JSON body.
             result.StatusCode = (int)response.StatusCode;
@@ -51,7 +51,7 @@ namespace Ajax.Library.Service.Abstract
             var response = await _client.GetAsync(string.Format(
             HardwareEndpoints.UserByIdEndpoint, userId));
             var jsonResult = await response.Content.ReadAsStringAsync();
-            result = JsonConvert.DeserializeObject<UserResponseDTO>(jsonResult);
+            result = JsonConvert.DeserializeObject<UserResponseDTO>(jsonResult) ?? result;
             result.StatusCode = (int)response.StatusCode;
             return result;
         }
