@@ -252,6 +252,12 @@ namespace Sellevan.ConfigManager.Component
         // Combine the relative path with the root directory path
         string fullPath = Path.Combine(_sellevanConfigDirectoryPath, relativePath);
 
+        // A '_' of a file name reads as '/' above, so a listed file whose id matches wins
+        if (Directory.Exists(_sellevanConfigDirectoryPath))
+            foreach (string file in Directory.GetFiles(_sellevanConfigDirectoryPath, "*.json", SearchOption.AllDirectories))
+                if (GenerateUniqueId(Path.GetFileName(file), Path.GetRelativePath(_sellevanConfigDirectoryPath, file).Replace(Path.DirectorySeparatorChar, '/')) == uniqueId)
+                    fullPath = file;
+
         return fullPath;
     }
 
@@ -259,7 +265,7 @@ namespace Sellevan.ConfigManager.Component
     private void induvidualfile(IHttpCwsRequest request, IHttpCwsResponse response)
     {
         string targetFile = Path.GetFullPath(GetFilePathFromUniqueId(request.match.Groups["FILEID"].Value));
-        if (!targetFile.StartsWith(Path.GetFullPath(_sellevanConfigDirectoryPath)))
+        if (!targetFile.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(_sellevanConfigDirectoryPath)) + Path.DirectorySeparatorChar))
         {
             ErrorResponseConfigFileNotFound(response); return;
         }
@@ -334,7 +340,7 @@ namespace Sellevan.ConfigManager.Component
                         _log.Event(LogEventLevel.Error, "Error Zipping " + ex.StackTrace);
                         response.SetStatusCode(200);
                         response.SetContentType("application/json");
-                        response.SetContent(JsonConvert.SerializeObject(new JsendResponse { Status = ApiStatus.Okay, Data = "Error Zipping Configs " + ex.Message }, Formatting.Indented));
+                        response.SetContent(JsonConvert.SerializeObject(new JsendResponse { Status = ApiStatus.Error, Data = "Error Zipping Configs " + ex.Message }, Formatting.Indented));
                     }
                 }
                 else
@@ -371,6 +377,8 @@ namespace Sellevan.ConfigManager.Component
                 }
                 // Construct the file path
                 string tempFilePath = Guid.NewGuid().ToString() + ".zip";
+                // A trial unzip goes here first, so a corrupt upload leaves the current config in place
+                string trialDirectoryPath = Path.Combine(Path.GetTempPath(), tempFilePath + ".trial");
 
                 try
                 {
@@ -382,6 +390,7 @@ namespace Sellevan.ConfigManager.Component
                              request: request))
                         _log.Event(LogEventLevel.Notice, "Temp Zip File Created at " + tempFilePath);
 
+                    ZipFile.ExtractToDirectory(Path.Combine(Path.GetTempPath(), tempFilePath), trialDirectoryPath);
                     CreateDirectoryOrReplace(_sellevanConfigDirectoryPath);
                     
                     // Unzip the files into _sellevanConfigDirectoryPath
@@ -413,6 +422,8 @@ namespace Sellevan.ConfigManager.Component
                     {
                         File.Delete(Path.Combine(Path.GetTempPath(), tempFilePath));
                     }
+                    if (Directory.Exists(trialDirectoryPath))
+                        Directory.Delete(trialDirectoryPath, true);
 
                 }
 
@@ -519,6 +530,7 @@ namespace Sellevan.ConfigManager.Component
                 {
                     Array.Copy(buffer, len - boundaryLength, buffer, 0, boundaryLength);
                     len = request.StreamRead(buffer, boundaryLength, 1024 - boundaryLength);
+                    if (len > 0) len += boundaryLength;
                 }
             }
 

@@ -24,8 +24,10 @@ namespace Tests.AjaxDriver
         {
             SignedIn();
             Directory.CreateDirectory(Path.Combine(ConfigFolder, "sub"));
-            File.WriteAllText(Path.Combine(ConfigFolder, "sub", "Other.json"), "{\"RoomName\":\"Porch\"}");
+            File.WriteAllText(Path.Combine(ConfigFolder, "sub", "Other_1.json"), "{\"RoomName\":\"Porch\"}");
             File.WriteAllText(Path.Combine(ConfigFolder, "..", "Secret.json"), "{}");
+            Directory.CreateDirectory(ConfigFolder + "Old");
+            File.WriteAllText(Path.Combine(ConfigFolder + "Old", "Secret.json"), "{}");
             string sia = Path.Combine(ConfigFolder, "SiaData.json");
 
             JToken list = FilesData("files");
@@ -33,8 +35,9 @@ namespace Tests.AjaxDriver
             Assert.Equal(2, (int)list["NumberOfFiles"]);
             Assert.Equal(new FileInfo(sia).Length, (long)entry["FileSizeBytes"]);
             Assert.Equal(Convert.ToHexString(MD5.HashData(File.ReadAllBytes(sia))).ToLower(), (string)entry["FileHash"]);
-            Assert.Equal("Porch", (string)FilesData("files/sub_Other.json")["RoomName"]);
+            Assert.Equal("Porch", (string)FilesData("files/sub_Other_1.json")["RoomName"]);
             Assert.Equal("Config File Not Found", (string)FilesData("files/.._Secret.json"));
+            Assert.Equal("Config File Not Found", (string)FilesData("files/.._" + Path.GetFileName(ConfigFolder) + "Old_Secret.json"));
             Assert.Equal("Config File Not Found", (string)FilesData("files/Missing.json"));
             Assert.Equal(HttpStatusCode.MethodNotAllowed, Http.DeleteAsync(Files + "files").Result.StatusCode);
         }
@@ -57,14 +60,22 @@ namespace Tests.AjaxDriver
             {
                 writer.Write(sia.ToString());
             }
-            var file = new ByteArrayContent(upload.ToArray());
-            file.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
-            var form = new MultipartFormDataContent("ZipBoundary42") { { file, "file", "configs.zip" } };
-            // Sent as a browser sends it: the boundary unquoted.
-            form.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data; boundary=ZipBoundary42");
+            Func<byte[], MultipartFormDataContent> Form = bytes =>
+            {
+                var file = new ByteArrayContent(bytes);
+                file.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
+                var form = new MultipartFormDataContent("ZipBoundary42") { { file, "file", "configs.zip" } };
+                // Sent as a browser sends it: the boundary unquoted.
+                form.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data; boundary=ZipBoundary42");
+                return form;
+            };
             string answer = null;
 
-            Rebuild(() => answer = Http.PostAsync(Files + "allfiles", form).Result.Content.ReadAsStringAsync().Result);
+            // A body that is no zip leaves the config as it was.
+            Assert.Contains("\"error\"", Http.PostAsync(Files + "allfiles", Form(new byte[] { 1, 2, 3 })).Result.Content.ReadAsStringAsync().Result);
+            Assert.True(File.Exists(Path.Combine(ConfigFolder, "SiaData.json")));
+
+            Rebuild(() => answer = Http.PostAsync(Files + "allfiles", Form(upload.ToArray())).Result.Content.ReadAsStringAsync().Result);
 
             Assert.Contains("Unzipped 1 Files", answer);
             Assert.Equal(new[] { "SiaData.json" }, Directory.GetFiles(ConfigFolder, "*", SearchOption.AllDirectories).Select(Path.GetFileName));
