@@ -368,11 +368,11 @@ namespace AjaxSecurity
 
                 if (CrestronEnvironment.DevicePlatform == eDevicePlatform.Server)
                 {
-                    _configComponentUrl = "https://" + GetIpAddressString() + "VirtualControl/config/settings/sellevan/assets/" + gcWebComponent.Id;
+                    _configComponentUrl = "https://" + GetIpAddressString() + "/VirtualControl/config/settings/sellevan/assets/" + gcWebComponent.Id;
 
                     _configComponentUrlHttp = "http://" + GetIpAddressString() + CrestronFileHelperClass.BaseWebRoute + "Components/" + gcWebComponent.Id + "/index.html?apiHost=" + GetIpAddressString() + "&apiPath=cws/" + _controller._cwsPath + "&componentInstanceID=" + gcWebComponent.InstanceId;
 
-                    _configComponentFullUrl = _configComponentUrl + "/index.html??apiHost=" + GetIpAddressString() + "&apiPath=" + _controller._cwsPath + "&componentInstanceID=" + gcWebComponent.InstanceId;
+                    _configComponentFullUrl = _configComponentUrl + "/index.html?apiHost=" + GetIpAddressString() + "&apiPath=cws/" + _controller._cwsPath + "&componentInstanceID=" + gcWebComponent.InstanceId;
 
                 }
                 else
@@ -1701,7 +1701,7 @@ namespace AjaxSecurity
 
         public void DataReceived(object sender, SuperSimpleTcp.DataReceivedEventArgs e)
         {
-            CrestronConsole.PrintLine($"[{e.IpPort}]: {Encoding.UTF8.GetString(e.Data.Array, 0, e.Data.Count)}");
+            CrestronConsole.PrintLine($"[{e.IpPort}]: {Encoding.UTF8.GetString(e.Data.Array, e.Data.Offset, e.Data.Count)}");
 
             byte[] bytesOrg = new byte[e.Data.Count] ;
             Array.Copy(e.Data.Array, e.Data.Offset, bytesOrg, 0, e.Data.Count);
@@ -2772,9 +2772,12 @@ namespace AjaxSecurity
                 PrepareStringThenSend(commandSet);
             }
             LogMessage("KeypadNumber method is called for number " + num);
-            while (num > 0)
+            // Digits go out most significant first, as they were entered.
+            uint place = 1;
+            while (place <= num / 10) place *= 10;
+            while (num > 0 && place > 0)
             {
-                uint digit = (num % 10);
+                uint digit = (num / place % 10);
 
                 StandardCommandsEnum commandEnum;
                 switch (digit)
@@ -2800,7 +2803,7 @@ namespace AjaxSecurity
                 var commandSet = new CommandSet(commandEnum.ToString(), commandEnum.ToString(), CommonCommandGroupType.Simple, null, false, CommandPriority.General, commandEnum);
                 PrepareStringThenSend(commandSet);
 
-                num /= 10;
+                place /= 10;
             }
         }
         public void SendKeypadPound()

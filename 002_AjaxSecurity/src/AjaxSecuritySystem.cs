@@ -252,8 +252,8 @@ namespace AjaxSecurity
 
         /// <summary>
         /// Builds the logger first, because InitAjax and AfterConnection receive and use _log. Any
-        /// exception is only printed to the console, so a failed cloud connect leaves the driver in
-        /// whatever state the earlier steps reached.
+        /// exception is printed to the console and put in the installation report, and the driver
+        /// is marked not connected.
         /// </summary>
         private void Connect_Ajax(bool firstload)
         {
@@ -297,6 +297,7 @@ namespace AjaxSecurity
                 }
                 else { _log.Event(LogEventLevel.Debug, "Found instanceId in Crestron persistent store of: " + _instanceId); }
 
+                logtimer?.Dispose();
                 logtimer = new Timer();
                 // 24 hours
                 logtimer.Interval = TimeSpan.FromHours(24).TotalMilliseconds;
@@ -325,7 +326,8 @@ namespace AjaxSecurity
             catch (Exception e)
             {
                 CrestronConsole.PrintLine(string.Format("Connect now! {0} {1}", DateTimeOffset.Now, e));
-
+                IReport.AddError(new ErrorStep { Title = "Connecting to the Ajax cloud failed", Exception = e, Severity = Severity.Major });
+                Connected = false;
             }
         }
 
@@ -632,6 +634,8 @@ namespace AjaxSecurity
                 _ajaxProtocol.ZoneListChanged -= OnProtocolZoneListChanged;
                 _ajaxProtocol.SystemCommandResult -= OnProtocolCommandResultChanged;
             }
+            IsDisposed = true;
+            logtimer?.Dispose();
             base.Dispose();
 		}
 
@@ -869,7 +873,7 @@ namespace AjaxSecurity
             if ((e != null) && (e.Value != Connected))
             {
                 Connected = e.Value;
-                IsAuthenticated = true;
+                IsAuthenticated = e.Value;
                 Log(string.Format("ConnectedChanged - new state: {0}", e.Value));
             }
         }

@@ -111,8 +111,12 @@ namespace AjaxSecurity
 				ArrowKeyRampTimer.Stop();
 				ArrowKeyRampTimer.Dispose();
 				ArrowKeyRampTimer = null;
+			}
+			if (_ajaxProtocol != null)
+			{
 				_ajaxProtocol.StateChange -= AjaxProtocolOnStateChange;
 				_ajaxProtocol.AlarmChange -= AjaxProtocolOnAlarmChange;
+				_ajaxProtocol.NightModeChange -= AjaxProtocolOnNightModeChange;
 			}
 		}
 
@@ -583,7 +587,7 @@ namespace AjaxSecurity
 
 			// The LED is updated first, then the state is passed on to StateChange listeners, then
 			// the status text is set to the enum name, for example "NotReady".
-			UpdateLedIndicator(0, args.EventType);
+			UpdateLedIndicator(1, args.EventType);
 			FireStateChangedEvent(args.EventType, args.State);
 			StatusText = args.EventType.ToString();
 		}
@@ -626,9 +630,9 @@ namespace AjaxSecurity
 			if (Leds != null && Leds[newLed.Index].State != newLed.State)
 			{
 				Leds[newLed.Index].State = newLed.State;
-				// The index-0 LED and the Ready LED (index 1) move in opposite directions. If the
-				// indicator goes Off, Ready goes On; if it goes On, Ready goes Off.
-				if (newLed.State.State == SecuritySystemKeypadIndicatorStateType.Off)
+				// The Ready LED (index 1) follows the indicator: if it goes On, Ready goes On; if it
+				// goes Off, Ready goes Off.
+				if (newLed.State.State == SecuritySystemKeypadIndicatorStateType.On)
 				{
 					SetReadyLedOnState();
 				}

@@ -44,6 +44,8 @@ namespace Tests.AjaxDriver
             var licence = (ChecklistStep)driver.IReport.Steps.First(s => s.Title == "Licensing");
             Assert.False(licence.Successful);
             Assert.Contains(licence.Items, i => i.Description.Contains("Refused"));
+            var tools = (ChecklistStep)driver.IReport.Steps.First(s => s.Title == "SELLEVAN Tools");
+            Assert.Contains(tools.Items, i => i.Link == "https://127.0.0.1/VirtualControl/config/settings/sellevan/assets/SELLEVAN.ConfigUploader/index.html?apiHost=127.0.0.1&apiPath=cws/" + driver._instanceId + "&componentInstanceID=2");
             WaitFor(() => Http.GetAsync(Cws.Substring(0, Cws.IndexOf("/cws/")) + "/Components/SELLEVAN.AjaxSecurity/index.html").Result.IsSuccessStatusCode);
         }
 
