@@ -53,8 +53,8 @@ namespace Ajax.Library
             if (string.IsNullOrEmpty(_apiKey))
                 throw new NotImplementedException("Token could not be obtained !");
 
-            // The refresh runs before the service is built and replaces the tokens stored in
-            // AuthData.
+            // The refresh runs before the service is built and, when it succeeds, replaces the
+            // tokens stored in AuthData.
             if (AuthData.IsTokenExpired) {
                 await RefreshToken(new RefreshTokenRequestDTO {
                     refreshToken = AuthData.RefreshTokenKey,
