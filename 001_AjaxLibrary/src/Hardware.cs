@@ -63,8 +63,7 @@ namespace Ajax.Library
             }
 
             var service = await CallInternal<T>();
-            if (!string.IsNullOrEmpty(AuthData.TokenKey))
-                service.SetSessionToken(AuthData.TokenKey);
+            service.SetSessionToken(AuthData.TokenKey);
             return service;
         }
 
