@@ -41,10 +41,7 @@ namespace Ajax.Library.DTO.Device
         {
             get
             {
-                decimal multipler = 1000;
-                var power = currentMilliAmpers * voltageVolts;
-                var powerWatt = (decimal?)power / multipler;
-                return powerWatt ?? 0;
+                return (decimal)(currentMilliAmpers * voltageVolts) / 1000;
             }
         }
 

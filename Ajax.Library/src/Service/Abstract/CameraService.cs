@@ -23,9 +23,7 @@ namespace Ajax.Library.Service.Abstract
 
             // The body is parsed as a JSON array whatever the status code. An object-shaped error
             // body makes DeserializeObject throw.
-            List<CameraDetailResponseDTO> aux = JsonConvert.DeserializeObject<List<CameraDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
-
-            result.Detail = aux;
+            result.Detail = JsonConvert.DeserializeObject<List<CameraDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
             result.StatusCode = ((int)response.StatusCode);
             return result;
         }
@@ -43,10 +41,8 @@ namespace Ajax.Library.Service.Abstract
 
             HttpResponseMessage response = await _client.GetAsync(uri);
 
-            CameraDetailResponseDTO aux = JsonConvert.DeserializeObject<CameraDetailResponseDTO>(await response.Content.ReadAsStringAsync());
-
             // The single camera is wrapped in Detail so it has the same shape as the list result.
-            result.Detail.Add(aux);
+            result.Detail.Add(JsonConvert.DeserializeObject<CameraDetailResponseDTO>(await response.Content.ReadAsStringAsync()));
             result.StatusCode = ((int)response.StatusCode);
             return result;
         }

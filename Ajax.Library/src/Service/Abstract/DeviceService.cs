@@ -16,14 +16,12 @@ namespace Ajax.Library.Service.Abstract
         {
             DevicesResponseDTO result = new DevicesResponseDTO();
 
-            var uriA = string.Format(Constant.HardwareEndpoints.GetAllDevicesByCompanyIdAndHubIdEndpoint, companyId, hubId);
+            var uri = string.Format(Constant.HardwareEndpoints.GetAllDevicesByCompanyIdAndHubIdEndpoint, companyId, hubId);
 
-            HttpResponseMessage responseA = await _client.GetAsync(uriA);
+            HttpResponseMessage response = await _client.GetAsync(uri);
 
-            List<DeviceDetailResponseDTO> response = JsonConvert.DeserializeObject<List<DeviceDetailResponseDTO>>(await responseA.Content.ReadAsStringAsync());
-
-            result.Detail = response;
-            result.StatusCode = (int)responseA.StatusCode;
+            result.Detail = JsonConvert.DeserializeObject<List<DeviceDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
+            result.StatusCode = (int)response.StatusCode;
             return result;
         }
         public async Task<DevicesResponseDTO> GetAllDevicesByUserIdAndHubId(string userId, string hubId)
@@ -39,14 +37,12 @@ namespace Ajax.Library.Service.Abstract
         {
             DevicesResponseDTO result = new DevicesResponseDTO();
 
-            var uriA = string.Format(Constant.HardwareEndpoints.GetAllDevicesByUserIdAndHubIdEndpoint, userId, hubId);
+            var uri = string.Format(Constant.HardwareEndpoints.GetAllDevicesByUserIdAndHubIdEndpoint, userId, hubId);
 
-            HttpResponseMessage responseA = await _client.GetAsync(uriA);
+            HttpResponseMessage response = await _client.GetAsync(uri);
 
-            List<DeviceDetailResponseDTO> response = JsonConvert.DeserializeObject<List<DeviceDetailResponseDTO>>(await responseA.Content.ReadAsStringAsync());
-
-            result.Detail = response;
-            result.StatusCode = (int)responseA.StatusCode;
+            result.Detail = JsonConvert.DeserializeObject<List<DeviceDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
+            result.StatusCode = (int)response.StatusCode;
             return result;
         }
 
@@ -80,15 +76,13 @@ namespace Ajax.Library.Service.Abstract
         {
             DevicesResponseDTO result = new DevicesResponseDTO();
 
-            var uriA = string.Format(Constant.HardwareEndpoints.GetDeviceByCompanyIdAndHubIdEndpoint, companyId, hubId, deviceId);
+            var uri = string.Format(Constant.HardwareEndpoints.GetDeviceByCompanyIdAndHubIdEndpoint, companyId, hubId, deviceId);
 
-            HttpResponseMessage responseA = await _client.GetAsync(uriA);
+            HttpResponseMessage response = await _client.GetAsync(uri);
 
             // Unlike the user variant, isActive is not computed here and stays as parsed.
-            DeviceDetailResponseDTO response = JsonConvert.DeserializeObject<DeviceDetailResponseDTO>(await responseA.Content.ReadAsStringAsync());
-
-            result.Detail.Add(response);
-            result.StatusCode = (int)responseA.StatusCode;
+            result.Detail.Add(JsonConvert.DeserializeObject<DeviceDetailResponseDTO>(await response.Content.ReadAsStringAsync()));
+            result.StatusCode = (int)response.StatusCode;
             return result;
         }
 
@@ -96,18 +90,18 @@ namespace Ajax.Library.Service.Abstract
         {
             DevicesResponseDTO result = new DevicesResponseDTO();
 
-            var uriA = string.Format(Constant.HardwareEndpoints.GetDeviceByUserIdAndHubIdEndpoint, userId, hubId, deviceId);
+            var uri = string.Format(Constant.HardwareEndpoints.GetDeviceByUserIdAndHubIdEndpoint, userId, hubId, deviceId);
 
-            HttpResponseMessage responseA = await _client.GetAsync(uriA);
+            HttpResponseMessage response = await _client.GetAsync(uri);
 
-            DeviceDetailResponseDTO response = JsonConvert.DeserializeObject<DeviceDetailResponseDTO>(await responseA.Content.ReadAsStringAsync());
+            DeviceDetailResponseDTO device = JsonConvert.DeserializeObject<DeviceDetailResponseDTO>(await response.Content.ReadAsStringAsync());
 
             // switchState must be present, because Any throws on a null list. A device with
             // ["SWITCHED_OFF", "SWITCHED_ON"] counts as active.
-            response.isActive = response.switchState.Any(x=> x == "SWITCHED_ON");
+            device.isActive = device.switchState.Any(x=> x == "SWITCHED_ON");
 
-            result.Detail.Add(response);
-            result.StatusCode = (int)responseA.StatusCode;
+            result.Detail.Add(device);
+            result.StatusCode = (int)response.StatusCode;
             return result;
         }
 
@@ -124,8 +118,7 @@ namespace Ajax.Library.Service.Abstract
             HttpResponseMessage response = await _client.PostAsync(uri, dataContent);
             // The reply is parsed as a device whatever the status code, so an error body is added
             // to Detail as well.
-            DeviceDetailResponseDTO aux = JsonConvert.DeserializeObject<DeviceDetailResponseDTO>(await response.Content.ReadAsStringAsync());
-            result.Detail.Add(aux);
+            result.Detail.Add(JsonConvert.DeserializeObject<DeviceDetailResponseDTO>(await response.Content.ReadAsStringAsync()));
             result.StatusCode = ((int)response.StatusCode);
             return result;
         }
@@ -148,8 +141,7 @@ namespace Ajax.Library.Service.Abstract
             var uri = string.Format(Constant.HardwareEndpoints.SendCommandByUserIdAndHubIdEndpoint, userId, hubId, deviceId);
             HttpResponseMessage response = await _client.PostAsync(uri, dataContent);
             // The command reply is not parsed; the raw body is returned in Content.
-            var aux = await response.Content.ReadAsStringAsync();
-            result.Content = aux;
+            result.Content = await response.Content.ReadAsStringAsync();
             result.StatusCode = ((int)response.StatusCode);
             return result;
         }

@@ -18,29 +18,25 @@ namespace Ajax.Library.Service.Abstract
         {
             UserHubResponseDTO result = new UserHubResponseDTO();
 
-            var uriA = string.Format(Constant.HardwareEndpoints.GetUserHubsByIdEndpoint, userId);
+            var listUri = string.Format(Constant.HardwareEndpoints.GetUserHubsByIdEndpoint, userId);
 
-            HttpResponseMessage responseA = await _client.GetAsync(uriA);
+            HttpResponseMessage listResponse = await _client.GetAsync(listUri);
 
-            List<UserHubSummaryDetailResponseDTO> getUserHubResult = JsonConvert.DeserializeObject<List<UserHubSummaryDetailResponseDTO>>(await responseA.Content.ReadAsStringAsync()) ?? new List<UserHubSummaryDetailResponseDTO>();
+            List<UserHubSummaryDetailResponseDTO> hubSummaries = JsonConvert.DeserializeObject<List<UserHubSummaryDetailResponseDTO>>(await listResponse.Content.ReadAsStringAsync()) ?? new List<UserHubSummaryDetailResponseDTO>();
 
             // One list request, then one detail request per hub, sent one after another: 3 hubs
             // cost 4 requests. Detail keeps the order of the summary list.
-            foreach (var x in getUserHubResult)
+            foreach (var hubSummary in hubSummaries)
             {
-                var uriB = string.Format(Constant.HardwareEndpoints.GetUserHubByUserIdAndHubIdEndpoint, userId, x.hubId);
+                var detailUri = string.Format(Constant.HardwareEndpoints.GetUserHubByUserIdAndHubIdEndpoint, userId, hubSummary.hubId);
 
-                HttpResponseMessage responseB = await _client.GetAsync(uriB);
+                HttpResponseMessage detailResponse = await _client.GetAsync(detailUri);
 
-                var aux = await responseB.Content.ReadAsStringAsync();
-
-                UserHubDetailResponseDTO response = JsonConvert.DeserializeObject<UserHubDetailResponseDTO>(aux);
-
-                result.Detail.Add(response);
+                result.Detail.Add(JsonConvert.DeserializeObject<UserHubDetailResponseDTO>(await detailResponse.Content.ReadAsStringAsync()));
             }
             // StatusCode reflects only the list request. Each per-hub reply is added as parsed,
             // whatever its own status.
-            result.StatusCode = (int)responseA.StatusCode;
+            result.StatusCode = (int)listResponse.StatusCode;
 
             return result;
         }
@@ -54,18 +50,15 @@ namespace Ajax.Library.Service.Abstract
         {
             UserHubResponseDTO result = new UserHubResponseDTO();
 
-            var uriA = string.Format(Constant.HardwareEndpoints.GetUserHubByUserIdAndHubIdEndpoint, userId, hubId);
+            var uri = string.Format(Constant.HardwareEndpoints.GetUserHubByUserIdAndHubIdEndpoint, userId, hubId);
 
-            HttpResponseMessage responseA = await _client.GetAsync(uriA);
+            HttpResponseMessage response = await _client.GetAsync(uri);
 
-            var aux = await responseA.Content.ReadAsStringAsync();
-
-            UserHubDetailResponseDTO response = JsonConvert.DeserializeObject<UserHubDetailResponseDTO>(aux);
             // The single reply is wrapped in Detail so the result has the same shape as
             // GetUserHubsById.
-            result.Detail.Add(response);
+            result.Detail.Add(JsonConvert.DeserializeObject<UserHubDetailResponseDTO>(await response.Content.ReadAsStringAsync()));
 
-            result.StatusCode = (int)responseA.StatusCode;
+            result.StatusCode = (int)response.StatusCode;
             return result;
         }
 
@@ -81,9 +74,7 @@ namespace Ajax.Library.Service.Abstract
 
             HttpResponseMessage response = await _client.SendAsync(request);
 
-            var aux = await response.Content.ReadAsStringAsync();
-
-            result = JsonConvert.DeserializeObject<GetArmingCommandResponseDTO>(aux) ?? result;
+            result = JsonConvert.DeserializeObject<GetArmingCommandResponseDTO>(await response.Content.ReadAsStringAsync()) ?? result;
 
             result.StatusCode = (int)response.StatusCode;
 

@@ -24,9 +24,9 @@ namespace Ajax.Library.Service.Abstract
                 uri = uri + "&phone=" + HttpUtility.UrlEncode(phone);
 
             HttpResponseMessage response = await _client.GetAsync(uri);
-            FindUserResponseDTO aux =JsonConvert.DeserializeObject<FindUserResponseDTO>(await response.Content.ReadAsStringAsync()) ?? result;
-            aux.StatusCode = (int)response.StatusCode;
-            return aux;
+            result = JsonConvert.DeserializeObject<FindUserResponseDTO>(await response.Content.ReadAsStringAsync()) ?? result;
+            result.StatusCode = (int)response.StatusCode;
+            return result;
         }
     }
 }

@@ -23,9 +23,7 @@ namespace Ajax.Library.Service.Abstract
 
             // The body is parsed as an array whatever the status code. An error object makes
             // DeserializeObject throw, and a null body leaves Detail null.
-            List<RoomDetailResponseDTO> aux = JsonConvert.DeserializeObject<List<RoomDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
-
-            result.Detail = aux;
+            result.Detail = JsonConvert.DeserializeObject<List<RoomDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
             result.StatusCode = ((int)response.StatusCode);
             return result;
         }
@@ -38,9 +36,7 @@ namespace Ajax.Library.Service.Abstract
 
             HttpResponseMessage response = await _client.GetAsync(uri);
 
-            List<RoomDetailResponseDTO> aux = JsonConvert.DeserializeObject<List<RoomDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
-
-            result.Detail = aux;
+            result.Detail = JsonConvert.DeserializeObject<List<RoomDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
             result.StatusCode = ((int)response.StatusCode);
             return result;
         }
@@ -55,9 +51,7 @@ namespace Ajax.Library.Service.Abstract
 
             // A single room is parsed as an object, so an error reply is also parsed into a room
             // and added.
-            RoomDetailResponseDTO aux = JsonConvert.DeserializeObject<RoomDetailResponseDTO>(await response.Content.ReadAsStringAsync());
-
-            result.Detail.Add(aux);
+            result.Detail.Add(JsonConvert.DeserializeObject<RoomDetailResponseDTO>(await response.Content.ReadAsStringAsync()));
             result.StatusCode = ((int)response.StatusCode);
             return result;
 
@@ -71,9 +65,7 @@ namespace Ajax.Library.Service.Abstract
 
             HttpResponseMessage response = await _client.GetAsync(uri);
 
-            RoomDetailResponseDTO aux = JsonConvert.DeserializeObject<RoomDetailResponseDTO>(await response.Content.ReadAsStringAsync());
-
-            result.Detail.Add(aux);
+            result.Detail.Add(JsonConvert.DeserializeObject<RoomDetailResponseDTO>(await response.Content.ReadAsStringAsync()));
 
             result.StatusCode = ((int)response.StatusCode);
 

@@ -8,7 +8,6 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
-using static Ajax.Library.Service.Abstract.IHardwareService;
 
 namespace Ajax.Library.Service.Concrete
 {
@@ -24,9 +23,7 @@ namespace Ajax.Library.Service.Concrete
 
             // The body is read as a JSON array whatever the status code. An object-shaped error
             // body makes DeserializeObject throw, and a literal null body leaves Detail null.
-            List<GroupDetailResponseDTO> aux = JsonConvert.DeserializeObject<List<GroupDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
-
-            result.Detail = aux;
+            result.Detail = JsonConvert.DeserializeObject<List<GroupDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
             result.StatusCode = (int)response.StatusCode;
             return result;
         }
@@ -39,9 +36,7 @@ namespace Ajax.Library.Service.Concrete
 
             HttpResponseMessage response = await _client.GetAsync(uri);
 
-            List<GroupDetailResponseDTO> aux = JsonConvert.DeserializeObject<List<GroupDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
-
-            result.Detail = aux;
+            result.Detail = JsonConvert.DeserializeObject<List<GroupDetailResponseDTO>>(await response.Content.ReadAsStringAsync());
             result.StatusCode = (int)response.StatusCode;
             return result;
         }
