@@ -58,7 +58,7 @@ namespace AjaxSecurity
         private CwsController _controller;
         private string _compileTimeLicenceKey;
         private Timer DnsTimer;
-        private Timer DnsTimer2;
+        private Timer ConnectDnsTimer;
         private Hardware AjaxApi;
         private string _instanceId;
         private const string ComponentInstanceId = "1";
@@ -149,17 +149,17 @@ namespace AjaxSecurity
                
             }
         }
-        private void DnsTimer2Elapsed(object sender, ElapsedEventArgs elapsedEventArgs)
+        private void ConnectDnsTimerElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
             try
             {
                 if (IsDnsValid())
                 {
                     CreateSecuritySystem();
-                    if (DnsTimer2 == null) return;
-                    DnsTimer2.AutoReset = false;
-                    DnsTimer2.Enabled = false;
-                    DnsTimer2?.Dispose();
+                    if (ConnectDnsTimer == null) return;
+                    ConnectDnsTimer.AutoReset = false;
+                    ConnectDnsTimer.Enabled = false;
+                    ConnectDnsTimer?.Dispose();
                 }
                 else
                 {
@@ -176,8 +176,7 @@ namespace AjaxSecurity
         }
         private bool IsDnsValid()
         {
-            short adid;
-            adid = CrestronEthernetHelper.GetAdapterdIdForSpecifiedAdapterType(EthernetAdapterType.EthernetLANAdapter);
+            var adid = CrestronEthernetHelper.GetAdapterdIdForSpecifiedAdapterType(EthernetAdapterType.EthernetLANAdapter);
             var DnsString = CrestronEthernetHelper.GetEthernetParameter(CrestronEthernetHelper.ETHERNET_PARAMETER_TO_GET.GET_DNS_INFO, adid);
             if (DnsString.Contains("Invalid Value") || DnsString.Contains("None")) return false;
 
@@ -520,7 +519,7 @@ namespace AjaxSecurity
                     var productsComponentPath = System.IO.Path.Combine(CrestronFileHelperClass.BaseWebPath, "Components", "SELLEVAN.ProductsComponent");
                     try
                     {
-                        var products = new ProductsComponentLoader(_log.ForContext("ProductsWrapper"), CrestronFileHelperClass.BaseComponentsPath, CrestronFileHelperClass.BaseWebPath, _fs, http, CrestronFileHelperClass.BaseAssetPath, "Components");
+                        new ProductsComponentLoader(_log.ForContext("ProductsWrapper"), CrestronFileHelperClass.BaseComponentsPath, CrestronFileHelperClass.BaseWebPath, _fs, http, CrestronFileHelperClass.BaseAssetPath, "Components");
                     }
                     catch (Exception e)
                     {
@@ -655,11 +654,11 @@ namespace AjaxSecurity
             int result;
             return int.TryParse(value, out result);
         }
-        int GetNextComponentNumber(string _outputDir)
+        int GetNextComponentNumber(string outputDir)
         {
             try
             {
-                int[] numbers = Directory.GetFiles(_outputDir, "*.json")
+                int[] numbers = Directory.GetFiles(outputDir, "*.json")
                                      .Where(filename => IsNumeric(Path.GetFileNameWithoutExtension(filename)))
                                      .Select(filename => int.Parse(Path.GetFileNameWithoutExtension(filename)))
                                      .ToArray();
@@ -700,11 +699,11 @@ namespace AjaxSecurity
             {
 
                 CrestronConsole.PrintLine("[SELLEVAN] DNS CHECK Failed retry in 5 seconds");
-                DnsTimer2 = new Timer();
-                DnsTimer2.Interval = 5000;
-                DnsTimer2.Elapsed += DnsTimer2Elapsed;
-                DnsTimer2.AutoReset = true;
-                DnsTimer2.Enabled = true;
+                ConnectDnsTimer = new Timer();
+                ConnectDnsTimer.Interval = 5000;
+                ConnectDnsTimer.Elapsed += ConnectDnsTimerElapsed;
+                ConnectDnsTimer.AutoReset = true;
+                ConnectDnsTimer.Enabled = true;
 
             }
 
@@ -736,7 +735,7 @@ namespace AjaxSecurity
                    return;
                }
 
-               var deviceService = ((IHardwareService)await AjaxApi.Call<DeviceService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IDeviceService;
+               var deviceService = (await AjaxApi.Call<DeviceService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IDeviceService;
                
                var sendCommandByUserIdAndHubIdAndDeviceIdRequest = new CommandDeviceRequestDTO
                {
@@ -761,8 +760,7 @@ namespace AjaxSecurity
 
         private DeviceDetailStorageDto GetDeviceFromSiaid(int index)
         {
-            var device = DevicesInMemory.Devices.FirstOrDefault(x => x.DeviceSiaId == index);
-            return device;
+            return DevicesInMemory.Devices.FirstOrDefault(x => x.DeviceSiaId == index);
         }
 
         private List<ISecuritySystemZone> _zones { get; set; }
@@ -789,7 +787,7 @@ namespace AjaxSecurity
             var auth = await LoginAJAX();
             if (!auth) return false;
 
-            var hubService = ((IHardwareService)await AjaxApi.Call<HubService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IHubService;
+            var hubService = (await AjaxApi.Call<HubService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IHubService;
 
             var armingRequest = new ArmingCommandRequestDTO
             {
@@ -836,7 +834,7 @@ namespace AjaxSecurity
             var auth = await LoginAJAX();
             if (!auth) return false;
 
-            var groupService = ((IHardwareService)await AjaxApi.Call<GroupService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IGroupService;
+            var groupService = (await AjaxApi.Call<GroupService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IGroupService;
 
             var groupArmingRequest = new GroupArmingCommandRequestDTO
             {
@@ -915,10 +913,9 @@ namespace AjaxSecurity
                     }
                     else
                     {
-                    var userHubsResponse = await (((IHardwareService)await AjaxApi.Call<HubService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IHubService)
+                    var userHubsResponse = await ((await AjaxApi.Call<HubService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IHubService)
                                     .GetUserHubsById(AjaxApi.AuthData.UserID);
 
-                    var reqHubId = _hubId;
                     if (userHubsResponse.Detail.Count == 0)
                     {
                         LogAndPrintToConsole("This User has no access Ajax Hubs");
@@ -926,8 +923,8 @@ namespace AjaxSecurity
                     }
                     else if (userHubsResponse.Detail.FirstOrDefault(x => x.id == _hubId) == null)
                     {
-                        LogAndPrintToConsole("This User has no access to no Ajax Hub: " + reqHubId + " ");
-                        _driver.IReport.UpdateStepAdd("AjaxAuthentication", new ChecklistItem { Completed = false, Description = "This User has no access to the specified Ajax Hub: " + reqHubId + " " });
+                        LogAndPrintToConsole("This User has no access to no Ajax Hub: " + _hubId + " ");
+                        _driver.IReport.UpdateStepAdd("AjaxAuthentication", new ChecklistItem { Completed = false, Description = "This User has no access to the specified Ajax Hub: " + _hubId + " " });
                         LogAndPrintToConsole("This User has access to the following Hubs");
                         foreach (var hub in userHubsResponse.Detail)
                         {
@@ -936,10 +933,10 @@ namespace AjaxSecurity
                     }
                     else
                     {
-                        LogAndPrintToConsole("This User has access to Ajax Hub: " + reqHubId + " ");
+                        LogAndPrintToConsole("This User has access to Ajax Hub: " + _hubId + " ");
                         LogAndPrintToConsole("Ajax Connection Successful");
                         _hubReachable = true;
-                        _driver.IReport.UpdateStepAdd("AjaxAuthentication", new ChecklistItem { Completed = true, Description = "This User has access to Ajax Hub: " + reqHubId + " " });
+                        _driver.IReport.UpdateStepAdd("AjaxAuthentication", new ChecklistItem { Completed = true, Description = "This User has access to Ajax Hub: " + _hubId + " " });
                         _driver.IReport.UpdateStepAdd("AjaxAuthentication", new ChecklistItem { Completed = true, Description = "Ajax Connection Successful" });
                         _driver.IReport.UpdateStepSuccesful("AjaxAuthentication");
                     }
@@ -962,7 +959,7 @@ namespace AjaxSecurity
                 }
 
 
-                var groupsResponse = await (((IHardwareService)await AjaxApi.Call<GroupService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IGroupService)
+                var groupsResponse = await ((await AjaxApi.Call<GroupService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IGroupService)
                         .GetAllGroupsByUserIdAndHubId(AjaxApi.AuthData.UserID, _hubId);
 
                 if (groupsResponse.Detail.Count > 0)
@@ -974,19 +971,19 @@ namespace AjaxSecurity
                     _driver.IReport.UpdateStepAdd("CreatingSecuritySystem", new ChecklistItem { Completed = false, Description = "No Ajax Groups Found - Did you enable group mode?" });
 
                 }
-                foreach (var t in groupsResponse.Detail)
+                foreach (var group in groupsResponse.Detail)
                 {
                     try
                     {
-                        CreateSecuritySystemArea(t, AjaxApi);
-                        _driver.IReport.UpdateStepAdd("CreatingSecuritySystem", new ChecklistItem { Completed = true, Description = "Added Group as Area on Crestron System (" + t.groupName + ")" });
+                        CreateSecuritySystemArea(group, AjaxApi);
+                        _driver.IReport.UpdateStepAdd("CreatingSecuritySystem", new ChecklistItem { Completed = true, Description = "Added Group as Area on Crestron System (" + group.groupName + ")" });
                     }
                     catch (Exception e)
                     {
                         _driver.IReport.AddError(new ErrorStep() { Title = "Error in Adding Area to Crestron ", Exception = e, Severity = Severity.Minor });
                     }
                 }
-                var deviceResponse = await (((IHardwareService)await AjaxApi.Call<DeviceService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IDeviceService)
+                var deviceResponse = await ((await AjaxApi.Call<DeviceService>()).SetSessionToken(AjaxApi.AuthData.TokenKey) as IDeviceService)
                         .GetAllDevicesByUserIdAndHubId(AjaxApi.AuthData.UserID, _hubId);
 
               
@@ -1083,12 +1080,12 @@ namespace AjaxSecurity
                     {
                         if (devicesRead != null)
                         {
-                            foreach (var file in devicesRead.Devices)
+                            foreach (var storedDevice in devicesRead.Devices)
                             {
-                                if (d.id == file.DeviceId)
+                                if (d.id == storedDevice.DeviceId)
                                 {
                                     
-                                    details.DeviceSiaId = file.DeviceSiaId;
+                                    details.DeviceSiaId = storedDevice.DeviceSiaId;
                                 }
                             }
                         }
@@ -1125,8 +1122,7 @@ namespace AjaxSecurity
                 var DuplicateIds = deviceResponse.Detail.GroupBy(d => d.id).Where(g => !string.IsNullOrWhiteSpace(g.Key) && g.Count() > 1).Select(g => g.Key).ToList();
                 if (DuplicateIds.Any())
                 {
-                    var DuplicateIdNumbers1 = string.Join(", ", DuplicateIds);
-                    _driver.IReport.UpdateStepAdd("DeviceSiaMatching", new ChecklistItem { Severity = Severity.Warning, Completed = false, Description = "Duplicate SIA IDs found in SIA file: " + DuplicateIdNumbers1 });
+                    _driver.IReport.UpdateStepAdd("DeviceSiaMatching", new ChecklistItem { Severity = Severity.Warning, Completed = false, Description = "Duplicate SIA IDs found in SIA file: " + string.Join(", ", DuplicateIds) });
                 }
 
                 if (DevicesInMemory.Devices.Count != deviceResponse.Detail.Count)
@@ -1153,8 +1149,6 @@ namespace AjaxSecurity
 
                 var fileToServe = Path.Combine(CrestronFileHelperClass.BaseWebPath, _driver.IReport.ProductId + "/SiaData.json");
                 SaveSiaToJsonFile(DevicesInMemory, Path.Combine(Directory.GetApplicationRootDirectory(),fileToServe));
- 
-                bool hasKeypads = deviceResponse.Detail.Any(x => x.deviceType == "Keypad");
             }
             catch (Exception setupException)
             {
@@ -1277,11 +1271,11 @@ namespace AjaxSecurity
             }
         }
 
-        private void CreateSecuritySystemZoneandReport(string zoneDeviceName, int integerValue, int groupId)
+        private void CreateSecuritySystemZoneandReport(string zoneDeviceName, int siaId, int groupId)
         {
             try
             {
-                CreateSecuritySystemZone(zoneDeviceName, integerValue, groupId);
+                CreateSecuritySystemZone(zoneDeviceName, siaId, groupId);
 
                 _driver.IReport.UpdateStepAdd("DeviceSiaMatching", new ChecklistItem { Completed = true, Description = $"Created Security System Zone {_zones.Count}in Crestron" });
             }
@@ -1302,13 +1296,13 @@ namespace AjaxSecurity
 
             // Specify the directory and file name for the installation report
 
-            var outputDirectory = Path.Combine(string.Format(CrestronFileHelperClass.BaseLogPathTemplate,
+            var reportPath = Path.Combine(string.Format(CrestronFileHelperClass.BaseLogPathTemplate,
                 _driver.ProductId), "InstallationReport_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + ".html");
 
             CrestronConsole.PrintLine($"Device Reports as {CrestronEnvironment.DevicePlatform}");
-            CrestronConsole.PrintLine(outputDirectory);
+            CrestronConsole.PrintLine(reportPath);
             // Get the directory part from the full path
-            string directory = Path.GetDirectoryName(outputDirectory);
+            string directory = Path.GetDirectoryName(reportPath);
 
             // Check if the directory exists; if not, create it
             if (!Directory.Exists(directory))
@@ -1317,7 +1311,7 @@ namespace AjaxSecurity
             }
 
             // Write the rendered report to the specified file
-            System.IO.File.WriteAllText(outputDirectory, renderedReport);
+            System.IO.File.WriteAllText(reportPath, renderedReport);
             // clean up html log files
             CleanUpOldReports("InstallationReport");
         }
@@ -1331,12 +1325,12 @@ namespace AjaxSecurity
 
             // Specify the directory and file name for the installation report
 
-            var outputDirectory = Path.Combine(string.Format(CrestronFileHelperClass.BaseLogPathTemplate,
+            var reportPath = Path.Combine(string.Format(CrestronFileHelperClass.BaseLogPathTemplate,
                 _driver.ProductId), "ConnectionReport_" + DateTime.Now.ToString("yyyy-MM-dd_HH-mm") + ".html");
 
-            CrestronConsole.PrintLine(outputDirectory);
+            CrestronConsole.PrintLine(reportPath);
             // Get the directory part from the full path
-            string directory = Path.GetDirectoryName(outputDirectory);
+            string directory = Path.GetDirectoryName(reportPath);
 
             // Check if the directory exists; if not, create it
             if (!Directory.Exists(directory))
@@ -1345,7 +1339,7 @@ namespace AjaxSecurity
             }
 
             // Write the rendered report to the specified file
-            System.IO.File.WriteAllText(outputDirectory, renderedReport);
+            System.IO.File.WriteAllText(reportPath, renderedReport);
             // clean up html log files
             CleanUpOldReports("ConnectionReport");
         }
@@ -1536,7 +1530,7 @@ namespace AjaxSecurity
 
                 AjaxApi = _authClient.Api;
                 LogAndPrintToConsole("Signed in. Checking authorised hubs...");
-                var userHubsResponse = (((IHardwareService)AjaxApi.Call<HubService>().GetAwaiter().GetResult())
+                var userHubsResponse = (AjaxApi.Call<HubService>().GetAwaiter().GetResult()
                     .SetSessionToken(AjaxApi.AuthData.TokenKey) as IHubService).GetUserHubsById(AjaxApi.AuthData.UserID).GetAwaiter().GetResult();
 
                 if (userHubsResponse.Detail.Count == 0)
@@ -1598,9 +1592,9 @@ namespace AjaxSecurity
                     {
                         //Unregister evenets and dispose old server when initializing again
 
-                        server.Events.ClientConnected -= new EventHandler<SuperSimpleTcp.ConnectionEventArgs>(ClientConnected);
-                        server.Events.ClientDisconnected -= new EventHandler<SuperSimpleTcp.ConnectionEventArgs>(ClientDisconnected);
-                        server.Events.DataReceived -= new EventHandler<SuperSimpleTcp.DataReceivedEventArgs>(DataReceived);
+                        server.Events.ClientConnected -= ClientConnected;
+                        server.Events.ClientDisconnected -= ClientDisconnected;
+                        server.Events.DataReceived -= DataReceived;
                         server.Dispose();
                     }
                 }
@@ -1614,9 +1608,9 @@ namespace AjaxSecurity
                 server = new SimpleTcpServer(GetIpAddressString() + ":" + _siaListenPort);
 
                 // set events
-                server.Events.ClientConnected += new EventHandler<SuperSimpleTcp.ConnectionEventArgs>(ClientConnected);
-                server.Events.ClientDisconnected += new EventHandler<SuperSimpleTcp.ConnectionEventArgs>(ClientDisconnected);
-                server.Events.DataReceived += new EventHandler<SuperSimpleTcp.DataReceivedEventArgs>(DataReceived);
+                server.Events.ClientConnected += ClientConnected;
+                server.Events.ClientDisconnected += ClientDisconnected;
+                server.Events.DataReceived += DataReceived;
 
                 //start the server
                 server.Start();
@@ -1641,8 +1635,7 @@ namespace AjaxSecurity
             CrestronConsole.PrintLine($"[{e.IpPort}] CMS client connected");
             if(EnableLogging) Logger.Warning($"[{e.IpPort}] CMS client connected");
             RecordConnection(true, $"Connected from {e.IpPort}");
-            var ConnectReport = BuildConnectionReport(true, e);
-            CreateConnectionReport(ConnectReport);
+            CreateConnectionReport(BuildConnectionReport(true, e));
         }
 
         private static InstallationReport BuildConnectionReport(bool state, SuperSimpleTcp.ConnectionEventArgs connectionEventArgs)
@@ -1691,8 +1684,7 @@ namespace AjaxSecurity
         {
             _log.Event(LogEventLevel.Information, $"[{e.IpPort}] CMS client disconnected {e.Reason}");
             RecordConnection(false, $"Disconnected from {e.IpPort} ({e.Reason})");
-            var ConnectReport = BuildConnectionReport(false, e);
-            CreateConnectionReport(ConnectReport);
+            CreateConnectionReport(BuildConnectionReport(false, e));
         }
 
         /// <summary>
@@ -1703,21 +1695,21 @@ namespace AjaxSecurity
         {
             CrestronConsole.PrintLine($"[{e.IpPort}]: {Encoding.UTF8.GetString(e.Data.Array, e.Data.Offset, e.Data.Count)}");
 
-            byte[] bytesOrg = new byte[e.Data.Count] ;
-            Array.Copy(e.Data.Array, e.Data.Offset, bytesOrg, 0, e.Data.Count);
-            string srcFormat = Encoding.UTF8.GetString(bytesOrg);
-            SIAData siaResu = SIAParser.ParseSIA(bytesOrg);
+            byte[] receivedBytes = new byte[e.Data.Count] ;
+            Array.Copy(e.Data.Array, e.Data.Offset, receivedBytes, 0, e.Data.Count);
+            string receivedText = Encoding.UTF8.GetString(receivedBytes);
+            SIAData siaData = SIAParser.ParseSIA(receivedBytes);
             
-                byte[] bytesResp;
-                if(siaResu != null)
+                byte[] reply;
+                if(siaData != null)
                 {
-                    bytesResp = SIAParser.AckSIA(siaResu);
-                    if (bytesResp != null)
+                    reply = SIAParser.AckSIA(siaData);
+                    if (reply != null)
                     {
                         try
                         {
                             CrestronConsole.PrintLine("Sending ACK");
-                            server.Send(e.IpPort, bytesResp);
+                            server.Send(e.IpPort, reply);
                         }
                         catch (Exception ex)
                         {
@@ -1728,7 +1720,7 @@ namespace AjaxSecurity
                         {
                             if (_iset)
                             {
-                                SetStatesSIA(siaResu);
+                                SetStatesSIA(siaData);
                             }
                             else
                             {
@@ -1745,11 +1737,11 @@ namespace AjaxSecurity
                     }
                     else
                     {
-                        bytesResp =SIAParser.NackSIA(SIAParser.GetCrcFormat(srcFormat));
+                        reply =SIAParser.NackSIA(SIAParser.GetCrcFormat(receivedText));
                         try
                         {
                             CrestronConsole.PrintLine("Sending NACK");
-                            server.Send(e.IpPort, bytesResp);
+                            server.Send(e.IpPort, reply);
                         }
                         catch (Exception ex)
                         {
@@ -1761,11 +1753,11 @@ namespace AjaxSecurity
                 }
                 else
                 {
-                    bytesResp = SIAParser.NackSIA(SIAParser.GetCrcFormat(srcFormat));
+                    reply = SIAParser.NackSIA(SIAParser.GetCrcFormat(receivedText));
                     try
                     {
                         CrestronConsole.PrintLine("Sending NACK");
-                        server.Send(e.IpPort, bytesResp);
+                        server.Send(e.IpPort, reply);
                     }
                     catch (Exception ex)
                     {
@@ -1852,7 +1844,6 @@ namespace AjaxSecurity
                     bool armed = _zones.Any(zone => zone.GetActiveStates().Contains(SecuritySystemZoneState.Armed));
                     var ZonesInArea = _zones.Where(zone => zone.AreaIndex == area.Index);
                     bool active = ZonesInArea.Any(zone => zone.GetActiveStates().Contains(SecuritySystemZoneState.Armed));
-                    bool activeInArea =_zones.Where(zone => zone.AreaIndex == area.Index).Any(zone => zone.GetActiveStates().Contains(SecuritySystemZoneState.Armed));
                     int activeInAreaCount = _zones.Where(zone => zone.AreaIndex == area.Index).Count(zone => zone.GetActiveStates().Contains(SecuritySystemZoneState.Armed));
 
                     bool areaArmed = area.GetActiveStates().Contains(SecuritySystemState.Armed) ||
@@ -1963,10 +1954,10 @@ namespace AjaxSecurity
                                         CrestronConsole.PrintLine("Checking if we can clear Alarms on Crestron " + device + " " + group);
 
 
-                                        if (activezone != null && int.TryParse(device, out int integerValue))
+                                        if (activezone != null && int.TryParse(device, out int deviceIndex))
                                         {
                                             // Check if deviceId matches
-                                            if (activezone.Index == integerValue)
+                                            if (activezone.Index == deviceIndex)
                                             {
                                                 var alarmdetails = new SecuritySystemAlarmArgs[]
                                                 {
@@ -2301,7 +2292,7 @@ namespace AjaxSecurity
                 _disposed = true;
             }
             DnsTimer?.Dispose();
-            DnsTimer2?.Dispose();
+            ConnectDnsTimer?.Dispose();
             _authRefreshTimer?.Dispose();
             lock (_cwsGate) { if (ReferenceEquals(_active, this)) _active = null; }
             _licencingServerClient?.Dispose();
@@ -2327,16 +2318,16 @@ namespace AjaxSecurity
             // If command is not available, return result
             if (command == null)
             {
-                var result1 = new SecuritySystemOperationalResult(1)
+                var unavailableResult = new SecuritySystemOperationalResult(1)
                 {
                     CommandType = SecuritySystemCommandType.Unknown,
                     TargetComponentId = areaIndexes,
                     Result = SecuritySystemOperationalResultCode.CommandFailed
                 };
 
-                SystemCommandResult?.Invoke(this, new SecuritySystemCommandResultEventArgs { CommandResult = result1 });
+                SystemCommandResult?.Invoke(this, new SecuritySystemCommandResultEventArgs { CommandResult = unavailableResult });
 
-                return result1;
+                return unavailableResult;
             }
 
             SecuritySystemOperationalResult result;
@@ -2568,8 +2559,8 @@ namespace AjaxSecurity
             var handler = ZoneListChanged;
             if (handler != null)
             {
-                int args = _zones.Count(z => z.AreaIndex == areaIndex) - 1;
-                handler(this, new ListChangedEventArgs<ISecuritySystemZone>(ListChangedAction.Insert, null, newZone, args));
+                int positionInArea = _zones.Count(z => z.AreaIndex == areaIndex) - 1;
+                handler(this, new ListChangedEventArgs<ISecuritySystemZone>(ListChangedAction.Insert, null, newZone, positionInArea));
                 _log.Event(LogEventLevel.Information, "Security system protocol : Create SecuritySystemZone : Raised ZoneListChanged event ");
 
                 if (CrestronEnvironment.RuntimeEnvironment == eRuntimeEnvironment.SIMPL)
@@ -2777,7 +2768,7 @@ namespace AjaxSecurity
             while (place <= num / 10) place *= 10;
             while (num > 0 && place > 0)
             {
-                uint digit = (num / place % 10);
+                uint digit = num / place % 10;
 
                 StandardCommandsEnum commandEnum;
                 switch (digit)
