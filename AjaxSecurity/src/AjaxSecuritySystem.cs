@@ -184,7 +184,7 @@ namespace AjaxSecurity
             DeviceProtocol = _ajaxProtocol;
 
             //Gets protocol ready
-            DeviceProtocol.Initialize((object)DriverData);
+            DeviceProtocol.Initialize(DriverData);
             SubscribeToProtocolEvents();
 
             //Connection established
@@ -260,7 +260,7 @@ namespace AjaxSecurity
             try
             {
                 CreateReportSteps();
-                string serialPath = string.Format(CrestronFileHelperClass.BaseLogPathTemplate, ProductId);
+                string logFolder = string.Format(CrestronFileHelperClass.BaseLogPathTemplate, ProductId);
                 var sinkCondition = new SinkCondition
                 {
                     CrestronConsole = true,
@@ -280,7 +280,7 @@ namespace AjaxSecurity
             };
 
 
-                _log = LogFactory.GetLogger(serialPath, null, seqParameters: seqParameters, keyValuePairs: keyValuePairs, sinkCondition: sinkCondition);
+                _log = LogFactory.GetLogger(logFolder, null, seqParameters: seqParameters, keyValuePairs: keyValuePairs, sinkCondition: sinkCondition);
 
                 // The Seq sink is created enabled and switched off afterwards when the protocol
                 // does not allow cloud logging.
@@ -434,9 +434,7 @@ namespace AjaxSecurity
             totalRamSize = Math.Max(1u, totalRamSize);
 
             // Calculate the used RAM percentage
-            double ramUsage = ((totalRamSize - ramFree) / (double)totalRamSize) * 100;
-
-            return ramUsage;
+            return ((totalRamSize - ramFree) / (double)totalRamSize) * 100;
         }
 
 
@@ -566,13 +564,13 @@ namespace AjaxSecurity
 
             if (_ajaxProtocol != null)
             {
-                foreach (int i in areaIndexes) // cycle through indexes from command call
+                foreach (int areaIndex in areaIndexes) // cycle through indexes from command call
                 {
                     foreach (var area in _ajaxProtocol.Areas)
                     {
                         if (securitySystemAreaCommand != null)
                         {
-                            if (area.Index == i) // it is safe to dereference previously nullchecked variable
+                            if (area.Index == areaIndex) // it is safe to dereference previously nullchecked variable
                             {
                                 operationalResult = area.SendAreaCommand(commandIndex, password);
                                 break;
@@ -681,7 +679,7 @@ namespace AjaxSecurity
             CrestronConsole.PrintLine("SecuritySystemDriverIP : RaiseSystemStateEvent is called for event Type - {0}", eventType);
             
             ListChangedEventArgs<SecuritySystemState> eventArgs = null;
-            if(updatedState == true)
+            if(updatedState)
             {
                 if(!_currentlyActiveStates.Contains(eventType))
                 {
@@ -731,11 +729,11 @@ namespace AjaxSecurity
         {
             // A direct cast, so an argument of another type throws here instead of being skipped
             // as in the alarm and error handlers. A null argument passes the cast and is ignored.
-            var state = (SecuritySystemStateArgs) changedObject;
+            var stateArgs = (SecuritySystemStateArgs) changedObject;
 
-            if (state != null)
+            if (stateArgs != null)
             {
-                RaiseSystemStateEvent(state.EventType, state.State);
+                RaiseSystemStateEvent(stateArgs.EventType, stateArgs.State);
             }
         }
 
@@ -750,7 +748,7 @@ namespace AjaxSecurity
                 ListChangedEventArgs<SecuritySystemAlarmType> eventArgs = null;
                 // Same add-once and remove-if-present rule as the state list; the event fires only
                 // on a real change.
-                if (alarmargs.Alarm.AlarmActive == true) // List Changed Add or Remove events
+                if (alarmargs.Alarm.AlarmActive) // List Changed Add or Remove events
                 {
                     if (!_currentlyActiveAlarms.Contains(eventType))
                     {
@@ -805,7 +803,7 @@ namespace AjaxSecurity
                 ListChangedEventArgs<SecuritySystemError> eventArgs = null;
                 // Same add-once and remove-if-present rule as the state list, applied to active
                 // errors.
-                if(errorargs.State == true)
+                if(errorargs.State)
                 {
                     if(!_currentlyActiveErrors.Contains(eventType))
                     {

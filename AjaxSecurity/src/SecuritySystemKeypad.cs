@@ -91,10 +91,10 @@ namespace AjaxSecurity
 
 		private void AjaxProtocolOnNightModeChange(object changedobject)
 		{
-			var nightModehandler = (changedobject as NightModeEventArgs);
+			var nightModeArgs = changedobject as NightModeEventArgs;
 			// A true State means night mode is on. Both branches also update _nightMode and the
 			// status text.
-			if (nightModehandler.State)
+			if (nightModeArgs.State)
 			{
 				SetNightModeLedOnState();
 			}
@@ -531,10 +531,7 @@ namespace AjaxSecurity
 
 		private void SetReadyLedOnState()
 		{
-			var state = new SecuritySystemKeypadIndicatorState();
-			state.Index = 1;
-			state.State = SecuritySystemKeypadIndicatorStateType.On;
-			Leds[1].State = state;
+			Leds[1].State = new SecuritySystemKeypadIndicatorState { Index = 1, State = SecuritySystemKeypadIndicatorStateType.On };
 		}
 
 		private void SetNightModeLedOnState()
@@ -542,10 +539,7 @@ namespace AjaxSecurity
 			// This flag is what button 3 reads to decide which way to toggle. It is set here and
 			// in the off helper, so panel night-mode events keep the toggle in step.
 			_nightMode = true;
-			var state = new SecuritySystemKeypadIndicatorState();
-			state.Index = 0;
-			state.State = SecuritySystemKeypadIndicatorStateType.On;
-			Leds[0].State = state;
+			Leds[0].State = new SecuritySystemKeypadIndicatorState { Index = 0, State = SecuritySystemKeypadIndicatorStateType.On };
 			// The night-mode LED is green when on and amber when off, matching its constructor
 			// colour.
 			Leds[0].Color = SecuritySystemKeypadLedColors.Green;
@@ -555,10 +549,7 @@ namespace AjaxSecurity
 		private void SetNightModeLedOffState()
 		{
 			_nightMode = false;
-			var state = new SecuritySystemKeypadIndicatorState();
-			state.Index = 0;
-			state.State = SecuritySystemKeypadIndicatorStateType.Off;
-			Leds[0].State = state;
+			Leds[0].State = new SecuritySystemKeypadIndicatorState { Index = 0, State = SecuritySystemKeypadIndicatorStateType.Off };
 			Leds[0].Color = SecuritySystemKeypadLedColors.Amber;
 			StatusText = "Night Mode Disabled";
 		}
@@ -617,10 +608,7 @@ namespace AjaxSecurity
 			}
 
 			var newLed = new SecuritySystemKeypadLed(index);
-			var newState = new SecuritySystemKeypadIndicatorState();
-			newState.Index = index;
-			newState.State = ledState;
-			newLed.State = newState;
+			newLed.State = new SecuritySystemKeypadIndicatorState { Index = index, State = ledState };
 			ToggleLedState(newLed);
 		}
 
@@ -638,10 +626,7 @@ namespace AjaxSecurity
 				}
 				else
 				{
-					var state = new SecuritySystemKeypadIndicatorState();
-					state.Index = 1;
-					state.State = SecuritySystemKeypadIndicatorStateType.Off;
-					Leds[1].State = state;
+					Leds[1].State = new SecuritySystemKeypadIndicatorState { Index = 1, State = SecuritySystemKeypadIndicatorStateType.Off };
 				}
 			}
 		}
