@@ -61,7 +61,7 @@ namespace Sellevan.ConfigManager.Component
                         try
                         {
                             cwsController.RegisterHandler($"{BasePath}allfiles", allFiles);
-                            cwsController.RegisterHandler($"{BasePath}files/" + "{FILEID}", induvidualfile);
+                            cwsController.RegisterHandler($"{BasePath}files/" + "{FILEID}", individualFile);
                             cwsController.RegisterHandler($"{BasePath}files", files);
                         _cwsUploaderInstalled = true;
 
@@ -262,7 +262,7 @@ namespace Sellevan.ConfigManager.Component
     }
 
 
-    private void induvidualfile(IHttpCwsRequest request, IHttpCwsResponse response)
+    private void individualFile(IHttpCwsRequest request, IHttpCwsResponse response)
     {
         string targetFile = Path.GetFullPath(GetFilePathFromUniqueId(request.match.Groups["FILEID"].Value));
         if (!targetFile.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(_sellevanConfigDirectoryPath)) + Path.DirectorySeparatorChar))
@@ -359,26 +359,25 @@ namespace Sellevan.ConfigManager.Component
                 // Count the existing files and directories that will be replaced
                 int numberOfExistingFilesDeleted = 0;
                 int numberOfExistingDirectoriesDeleted = 0;
-                bool isjsonfileinCurrentDirectory = false;
+                bool existingConfigFound = false;
 
                 if (Directory.Exists(_sellevanConfigDirectoryPath))
                 {
                     foreach (string filePath in Directory.EnumerateFiles(_sellevanConfigDirectoryPath, "*", SearchOption.AllDirectories))
                     {
-                        FileInfo fileInfo = new FileInfo(filePath);
                         numberOfExistingFilesDeleted++;
-                        isjsonfileinCurrentDirectory = true;
+                        existingConfigFound = true;
                     }
                     foreach (string dirPath in Directory.EnumerateDirectories(_sellevanConfigDirectoryPath, "*", SearchOption.AllDirectories))
                     {
                         numberOfExistingDirectoriesDeleted++;
-                        isjsonfileinCurrentDirectory = true;
+                        existingConfigFound = true;
                     }
                 }
                 // Construct the file path
-                string tempFilePath = Guid.NewGuid().ToString() + ".zip";
+                string tempFileName = Guid.NewGuid().ToString() + ".zip";
                 // A trial unzip goes here first, so a corrupt upload leaves the current config in place
-                string trialDirectoryPath = Path.Combine(Path.GetTempPath(), tempFilePath + ".trial");
+                string trialDirectoryPath = Path.Combine(Path.GetTempPath(), tempFileName + ".trial");
 
                 try
                 {
@@ -386,17 +385,17 @@ namespace Sellevan.ConfigManager.Component
                     // Save the uploaded file
                     if (SaveFile(enc: request.ContentEncoding,
                              boundary: boundary, tempdirectoryPath: Path.GetTempPath(),
-                             tempFilePath: tempFilePath,
+                             tempFileName: tempFileName,
                              request: request))
-                        _log.Event(LogEventLevel.Notice, "Temp Zip File Created at " + tempFilePath);
+                        _log.Event(LogEventLevel.Notice, "Temp Zip File Created at " + tempFileName);
 
-                    ZipFile.ExtractToDirectory(Path.Combine(Path.GetTempPath(), tempFilePath), trialDirectoryPath);
+                    ZipFile.ExtractToDirectory(Path.Combine(Path.GetTempPath(), tempFileName), trialDirectoryPath);
                     CreateDirectoryOrReplace(_sellevanConfigDirectoryPath);
                     
                     // Unzip the files into _sellevanConfigDirectoryPath
-                    ZipFile.ExtractToDirectory(Path.Combine(Path.GetTempPath(), tempFilePath), _sellevanConfigDirectoryPath);
+                    ZipFile.ExtractToDirectory(Path.Combine(Path.GetTempPath(), tempFileName), _sellevanConfigDirectoryPath);
 
-                    _log.Event(LogEventLevel.Notice, "Extraction Complete " + tempFilePath);
+                    _log.Event(LogEventLevel.Notice, "Extraction Complete " + tempFileName);
                     OnConfigZipUploaded();
 
                 }
@@ -404,9 +403,9 @@ namespace Sellevan.ConfigManager.Component
                 {
                     _log.Event(LogEventLevel.Error, "Error UnZipping " + es.Message);
                     _log.Event(LogEventLevel.Error, "Error UnZipping " + es.StackTrace);
-                    if (File.Exists(Path.Combine(Path.GetTempPath(), tempFilePath)))
+                    if (File.Exists(Path.Combine(Path.GetTempPath(), tempFileName)))
                     {
-                        File.Delete(Path.Combine(Path.GetTempPath(), tempFilePath));
+                        File.Delete(Path.Combine(Path.GetTempPath(), tempFileName));
                     }
 
                     response.SetStatusCode(200);
@@ -418,9 +417,9 @@ namespace Sellevan.ConfigManager.Component
                 finally
                 {
                     // Delete the temporary file
-                    if (File.Exists(Path.Combine(Path.GetTempPath(), tempFilePath)))
+                    if (File.Exists(Path.Combine(Path.GetTempPath(), tempFileName)))
                     {
-                        File.Delete(Path.Combine(Path.GetTempPath(), tempFilePath));
+                        File.Delete(Path.Combine(Path.GetTempPath(), tempFileName));
                     }
                     if (Directory.Exists(trialDirectoryPath))
                         Directory.Delete(trialDirectoryPath, true);
@@ -447,7 +446,7 @@ namespace Sellevan.ConfigManager.Component
 
                 response.SetStatusCode(200);
                 response.SetContentType("application/json");
-                if (isjsonfileinCurrentDirectory)
+                if (existingConfigFound)
                     response.SetContent(JsonConvert.SerializeObject(new JsendResponse { Status = ApiStatus.Okay, Data = $"Overwritten Existing {numberOfExistingFilesDeleted} Files in {numberOfExistingDirectoriesDeleted} Directories , Unzipped {fileCount} Files in {directoryCount} directories total size {formattedTotalFileSize}" }, Formatting.Indented));
                 else
                     response.SetContent(JsonConvert.SerializeObject(new JsendResponse { Status = ApiStatus.Okay, Data = $" Unzipped {fileCount} Files in {directoryCount} directories total size {formattedTotalFileSize}" }, Formatting.Indented));
@@ -502,12 +501,12 @@ namespace Sellevan.ConfigManager.Component
         return "--" + ctype.Split(';')[1].Split('=')[1];
     }
     // save file
-    private static bool SaveFile(Encoding enc, string boundary, string tempdirectoryPath, string tempFilePath, IHttpCwsRequest request)
+    private static bool SaveFile(Encoding enc, string boundary, string tempdirectoryPath, string tempFileName, IHttpCwsRequest request)
     {
         var boundaryBytes = enc.GetBytes(boundary);
         var boundaryLength = boundaryBytes.Length;
 
-        using (var output = new FileStream(Path.Combine(tempdirectoryPath, tempFilePath), FileMode.Create, FileAccess.Write))
+        using (var output = new FileStream(Path.Combine(tempdirectoryPath, tempFileName), FileMode.Create, FileAccess.Write))
         {
             var buffer = new byte[1024];
             var len = request.StreamRead(buffer, 0, 1024);
