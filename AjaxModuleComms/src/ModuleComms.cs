@@ -124,24 +124,22 @@ namespace AjaxModuleComms
 
         public static void Poll(UInt16 reportingId)
         {
-            // The argument is already UInt16, so this conversion returns it unchanged and cannot
-            // fail.
-            zonePollEvent?.Invoke(new SPlusEventArgs { ReportingId = Convert.ToUInt16(reportingId) });
+            zonePollEvent?.Invoke(new SPlusEventArgs { ReportingId = reportingId });
         }
 
         public static void AreaPoll(UInt16 reportingId)
         {
-            areaPollEvent?.Invoke(new SPlusEventArgs { ReportingId = Convert.ToUInt16(reportingId) });
+            areaPollEvent?.Invoke(new SPlusEventArgs { ReportingId = reportingId });
         }
 
         public static void Bypass(UInt16 reportingId)
         {
-            zoneBypassEvent?.Invoke(new SPlusEventArgs { ReportingId = Convert.ToUInt16(reportingId) });
+            zoneBypassEvent?.Invoke(new SPlusEventArgs { ReportingId = reportingId });
         }
 
         public static void UnBypass(UInt16 reportingId)
         {
-            zoneUnBypassEvent?.Invoke(new SPlusEventArgs { ReportingId = Convert.ToUInt16(reportingId) });
+            zoneUnBypassEvent?.Invoke(new SPlusEventArgs { ReportingId = reportingId });
         }
 
         public static void UpdateName(int reportingId, string zoneName)
@@ -158,19 +156,19 @@ namespace AjaxModuleComms
             zoneStateEvent?.Invoke(new ZoneStateEventArgs { ReportingId = Convert.ToUInt16(index), State = Convert.ToUInt16(zoneState) });
         }
 
-        public static void UpdateAreaState(int index, int zoneState)
+        public static void UpdateAreaState(int index, int areaState)
         {
-            areaStateEvent?.Invoke(new AreaStateEventArgs { ReportingId = Convert.ToUInt16(index), State = Convert.ToUInt16(zoneState) });
+            areaStateEvent?.Invoke(new AreaStateEventArgs { ReportingId = Convert.ToUInt16(index), State = Convert.ToUInt16(areaState) });
         }
 
-        public static void UpdateAlarmState(int index, int zoneState)
+        public static void UpdateAlarmState(int index, int alarmState)
         {
-            alarmStateEvent?.Invoke(new AlarmStateEventArgs { ReportingId = Convert.ToUInt16(index), State = Convert.ToUInt16(zoneState) });
+            alarmStateEvent?.Invoke(new AlarmStateEventArgs { ReportingId = Convert.ToUInt16(index), State = Convert.ToUInt16(alarmState) });
         }
 
-        public static void UpdateAreaName(int reportingId, string zoneName)
+        public static void UpdateAreaName(int reportingId, string areaName)
         {
-            areaNameEvent?.Invoke(new AreaNameEventArgs { ReportingId = Convert.ToUInt16(reportingId), Name = zoneName });
+            areaNameEvent?.Invoke(new AreaNameEventArgs { ReportingId = Convert.ToUInt16(reportingId), Name = areaName });
         }
 
         /// <summary>
